@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public enum DIRECTION
+{
+    NORTH = 0,
+    SOUTH,
+    WEST,
+    EAST,
+    UP,
+    DOWN
+}

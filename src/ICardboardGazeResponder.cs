@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public interface ICardboardGazeResponder
+{
+    void OnGazeEnter();
+
+    void OnGazeExit();
+
+    void OnGazeTrigger();
+}

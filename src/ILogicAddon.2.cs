@@ -1,0 +1,6 @@
+public interface ILogicAddon
+{
+    void init();
+
+    void parse(LogicItem source, string[] vars);
+}

@@ -1,0 +1,44 @@
+/// <summary>
+/// I.o. causes the player to start running. The next one will cause the player to walk, normally. The walking speed class decides whether 
+/// this one causes walk or run. It should seems sensible.
+/// </summary>
+public class IOFABRun : FABIOBase {
+
+    // CONST
+    // INTERFACE
+    public override string getIOId() {
+        if(WEFPSController.isLocked()) return ("Locked");
+        return (Controller.isWalking() ? "Halt": "Run");
+    }
+    protected override void ioStart() {
+        base.ioStart();
+        setStareTime(InteractiveObject.STARE_TIME.FAST);
+        x = -1.0f;
+        y = 2.0f;
+        // Starts unready, so it cannot fire before ioUpdate has checked the bar, the lock and walk
+        // enabling.
+        setReady(false);
+    }
+    protected override void ioUpdate() {
+        setReady(FastAccessBarControl.isOn() && 
+            !WEFPSController.isLocked() &&
+            Controller.isWalkEnabled());
+    }
+	// PRIVATES
+    void Update () {
+        lerpposition();
+    }
+    protected override void onStared() {
+         // Checked again because the lock can change after readiness was last set.
+         if(WEFPSController.isLocked()) return;
+         // Only fast walking halts. At normal walking speed the label reads "Halt", yet a stare
+         // calls WalkFast.
+         if(Controller.isWalkingFast() ) {
+             Controller.halt();
+        } else {
+            Controller.WalkFast();
+        }
+        FastAccessBarControl.SwitchOFF();
+        bip();
+    }
+}

@@ -1,0 +1,8 @@
+public interface IRandomized
+{
+    void reset();
+
+    void randomize();
+   
+    bool isenabled();
+}

@@ -1,0 +1,5 @@
+public struct Pair<T, V>
+{
+    public T a;
+    public V b;
+}
