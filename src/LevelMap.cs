@@ -827,6 +827,7 @@ public class LevelMap {
         {
             SET = 1,
             EMPTY = 0,
+            UNKNOWN = EMPTY,
             DIRTY = 99
         }
 

@@ -17,6 +17,8 @@ public class TITSBlock : MonoBehaviour, IRandomized
         
         UNOCCLUDED_WALL = 9, 
         UNKNOWN = 99, 
+        BLOCKED = WALL,
+        NOT_NAVIGABLE = WALL,
 
     }
 
@@ -27,6 +29,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
     { 
         EMPTY = -100,   // Must be empty
         AUTO = 0,       // Default bahvior. Generator decides if it can go or not
+        NONE = AUTO,    // AUTO left unresolved by prepare()
         BLOCK = 1,      // Wall behin it must be blocked
         BLOCKSOFT = 10, // Hints generator block as priority
         ANY = 999       // No constraint

@@ -8,4 +8,10 @@ public enum VRUI_LAYER
     GAME_VERYHIGH   =   40,
     DEFAULT         =   99,
     DISABLED        =   -1,
+    PRIORITY_ALL    = -100, // a dialog: below every other layer
+    MENU            = GAME_MENU,
+    NA              = GAME_MENU, // highest layer the default IO may have
+    VIEWPORT_ANY    =   50, // the world: above every GAME_* panel
+    OVERLAY         =  100, // nothing open: above DEFAULT, so no effect
+    NONE            =  100,
 }

@@ -146,7 +146,7 @@ public class WEMenuTitle : WEMenuItem {
 	/// </summary>
 	protected static Vector3 rot = new Vector3(0, 0, 90);
 	
-	public WEMenuTitle (string title, string description) : base (title, description, null)
+	public WEMenuTitle (string title, string description) : base (title, description, (System.Action)null)
 	{
 	}
 	
