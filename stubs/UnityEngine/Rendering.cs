@@ -138,6 +138,7 @@ namespace UnityEngine
         public static void Combine(GameObject staticBatchRoot) { }
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
         public string text = "";
@@ -168,6 +169,13 @@ namespace UnityEngine
             float th = MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             float x = (2 * p.x / Screen.width - 1) * th * aspect, y = (2 * p.y / Screen.height - 1) * th;
             return new Ray(transform.position, transform.rotation * new Vector3(x, y, 1));
+        }
+        /// <summary>The inverse of ScreenPointToRay (the host aims its desktop clicks with it).</summary>
+        public Vector3 WorldToScreenPoint(Vector3 w)
+        {
+            Vector3 v = transform.InverseTransformDirection(w - transform.position);
+            float th = MathF.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return new Vector3((v.x / (v.z * th * aspect) + 1) * Screen.width / 2, (v.y / (v.z * th) + 1) * Screen.height / 2, v.z);
         }
         /// <summary>False only when all corners of the box are beyond one plane of the view frustum.</summary>
         internal bool Sees(Bounds b)

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs a test body in a load context of its own, with fresh copies of the game, the stand-ins and
+/// the host, so the statics one test leaves (singletons, caches, Firebase state, the engine's
+/// scene) never reach the next; each run also gets an empty data folder (GAME_DATA_DIR). The body
+/// is a lambda that captures nothing: it is found by name and called in the new context.
+/// </summary>
+public static class Isolated
+{
+    static readonly string[] OWN = { "Game", "UnityEngine", "Firebase", "Cardboard", "Host", "Game.Tests" };
+
+    public static void Run(Action body)
+    {
+        string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
+        var context = new Context();
+        try
+        {
+            MethodInfo m = body.Method;
+            Type t = context.LoadFromAssemblyName(typeof(Isolated).Assembly.GetName()).GetType(m.DeclaringType.FullName, true);
+            object target = m.IsStatic ? null : t.GetField("<>9", BindingFlags.Static | BindingFlags.Public)?.GetValue(null) ?? Activator.CreateInstance(t);
+            t.GetMethod(m.Name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
+        }
+        catch (TargetInvocationException e)
+        {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+        }
+        finally
+        {
+            context.Unload();
+            try { Directory.Delete(data, true); } catch (IOException) { }
+        }
+    }
+
+    class Context : AssemblyLoadContext
+    {
+        public Context() : base(isCollectible: true) { }
+
+        protected override Assembly Load(AssemblyName name) =>
+            Array.IndexOf(OWN, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+}
