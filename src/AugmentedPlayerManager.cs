@@ -704,7 +704,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
 
         _this.messageviewui.swipeScale(Vector3.one, SWIPE_VECTOR);
 
-        _this.messageviewui.swipeY(_this.itemviewui.getCurrentSwapY(), SWIPE_ANGLE, () => {
+        _this.messageviewui.swipeY(_this.messageviewui.getCurrentSwapY(), SWIPE_ANGLE, () => {
             _this.messageview.gameObject.SetActive(false);
             // message_active stays true until the swipe-out finishes, so a new message is refused
             // during the closing animation.

@@ -116,9 +116,6 @@ public class Controller:MonoBehaviour
 					if(rtilt){
 						Debug.LogWarning("Right-Flick detected but stereo rendering is disabled");
 					}
-					// Returning here skips status, walking, UI-layer and deferred updates for this
-					// frame, not just the flick.
-					return;
 				}else{
 					if(ltilt){
 						InteractiveObject.leftFlick();

@@ -56,6 +56,8 @@ public class FaderControl : MonoBehaviour {
 	}
 
 	public static void abort(){
+		_this.StopAllCoroutines();
+		_this._c = null;
 		_this.crossfading = 
 		_this.fading = false;
 

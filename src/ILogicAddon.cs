@@ -114,7 +114,7 @@ public class LogicAddonRandom : ILogicAddon {
          break;
 
          case "random.seed":
-         v2 = Variable.prefetch(vars , 2);
+         v2 = Variable.prefetch(vars , 1);
          if ( v2.isVoid() ) {
             source.def(() => RandomManager.seed());
          } else {

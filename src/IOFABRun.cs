@@ -8,7 +8,7 @@ public class IOFABRun : FABIOBase {
     // INTERFACE
     public override string getIOId() {
         if(WEFPSController.isLocked()) return ("Locked");
-        return (Controller.isWalking() ? "Halt": "Run");
+        return (Controller.isWalkingFast() ? "Halt": "Run");
     }
     protected override void ioStart() {
         base.ioStart();
@@ -31,8 +31,7 @@ public class IOFABRun : FABIOBase {
     protected override void onStared() {
          // Checked again because the lock can change after readiness was last set.
          if(WEFPSController.isLocked()) return;
-         // Only fast walking halts. At normal walking speed the label reads "Halt", yet a stare
-         // calls WalkFast.
+         // Only fast walking halts; at normal walking speed a stare runs.
          if(Controller.isWalkingFast() ) {
              Controller.halt();
         } else {

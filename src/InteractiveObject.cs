@@ -207,7 +207,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
       // EVALUATE=============================================
       if ( this==_default ) {
          isLookedAt = true;
-      } else if ( !Controller.isInPlayerRange(transform.position , distance * 1.1f ) ) {
+      } else if ( !(isinrange = Controller.isInPlayerRange(transform.position , distance * 1.1f )) ) {
          if ( hasControl() && tracecontrol ) {
             Debug.LogFormat("[INTERACT] {0} is too far ({1})" , cio.getIOId() , Vector3.Distance(Controller.getPlayerTransform().position , transform.position));
          }

@@ -22,11 +22,9 @@ public class LevelMap {
 	}
 
     /// <summary>
-    /// Cached result shared by both getBlockCount variants and by every LevelMap instance; once set
-    /// by either it is never reset, so later maps and the other variant return the first value
-    /// computed.
+    /// Cached results of getBlockCount and getBlockCountNoDecor for this map.
     /// </summary>
-    private static int _lsize = -1;
+    private int _lsize = -1, _lsizenodecor = -1;
     public Position getSize()
     {
         return Position.from(sx, sy, sz);
@@ -558,9 +556,9 @@ public class LevelMap {
     /// </summary>
     public int getBlockCountNoDecor()
     {
-        if (_lsize >= 0) return _lsize;
+        if (_lsizenodecor >= 0) return _lsizenodecor;
 
-        _lsize = 0;
+        _lsizenodecor = 0;
         for (byte i = 0; i < sx; i++)
         {
             for (byte j = 0; j < sy; j++)
@@ -569,12 +567,12 @@ public class LevelMap {
                 {
                     if (getBlock(i, j, k).getState() != Block.BLOCK_STATE.EMPTY && !getBlock(i, j, k).getBlock().decor)
                     {
-                        _lsize++;
+                        _lsizenodecor++;
                     }
                 }
             }
         }
-        return _lsize;
+        return _lsizenodecor;
     }
 
 	public string getlevelstats() {

@@ -987,7 +987,7 @@ public class LogicItem {
 		if("play".Equals(vars[1]) && vars.Length==4) {
 			Variable loop = Variable.prefetch(vars[3]);
 			Variable src = Variable.prefetch(vars[2]);
-			def(() => MusicControl.play(src.asString(), loop.asBool()));
+			def(() => MusicControl.play(src.asString(), false, loop.asBool()));
 		}
 		else if("play".Equals(vars[1]) && vars.Length==3) {
 			Variable src = Variable.prefetch(vars[2]);

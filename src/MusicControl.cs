@@ -134,10 +134,11 @@ public class MusicControl : MonoBehaviour {
         ac.Play();
     }
 
-    public static void play(string clip, bool force = false){
+    public static void play(string clip, bool force = false, bool loop = false){
         if( trace )
             Debug.LogFormat("loading clip {0}", clip);
     	ac.clip = APIGateway.UnityLoadAudioClip(clip);
+        ac.loop = loop;
         if(ac.clip == null){
             if( trace )
                 Debug.LogFormat("No asset found, using www for {0}", clip);

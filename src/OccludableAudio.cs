@@ -25,7 +25,7 @@ public class OccludableAudio : MonoBehaviour {
 
         // Box with 0.1 half extents (0.2 cube), 100 units long. Only colliders on layers in Mask
         // count as hits.
-        RaycastHit[] rays = Physics.BoxCastAll(listener.position, hs, transform.position, Quaternion.identity, 100f, Mask.value );
+        RaycastHit[] rays = Physics.BoxCastAll(listener.position, hs, transform.position - listener.position, Quaternion.identity, 100f, Mask.value );
 
         // The volume target is recomputed only when the hit count changes.
         if(rays.Length!=c){

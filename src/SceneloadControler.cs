@@ -160,7 +160,7 @@ public class SceneloadControler : MonoBehaviour
         {
             Debug.LogFormat("[ENGINE] online={0} msg={1}", FGateway.FirebaseManager.isOnline(), FGateway.FirebaseManager.getRemoteString("_debug_start"));
 
-            if ( ! GameState.exists("#nickname") )
+            if ( string.IsNullOrEmpty(GameState.retr("#nickname")) )
             {
                 GameState.store("#nickname", "<anonymous>");
             }

@@ -924,6 +924,7 @@ public class TITSGame
             if (RandomManager.fetchbool())
             {
                 log(string.Format("vampire: 1 LP stolen"));
+                life++;
             }
             else
             {
@@ -1014,6 +1015,7 @@ public class TITSGame
     public static void playermoves()
     {
         log(string.Format("player moves"));
+        totalmoves++;
 
         // Moving with a light equipped makes fixed flashlight noise each step.
         if (canlight())

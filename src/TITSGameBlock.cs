@@ -703,9 +703,7 @@ public class TITSGameBlock
 			if (!passdoors)
 				return false;
 			
-			// The neighbour's door is checked against this block's lock state for the reverse
-			// direction, not the neighbour's own locks.
-			if (!ignorelock && locks_state.get(DIRECTIONExt.reverse(dir)) == LOCK_STATE.LOCKED)
+			if (!ignorelock && o.locks_state.get(DIRECTIONExt.reverse(dir)) == LOCK_STATE.LOCKED)
 				return false;
 		}
 		
@@ -738,7 +736,7 @@ public class TITSGameBlock
 			Position np = Position.movetowards(tmpp, target, 1);
 			DIRECTION dir = (np - tmpp).toDirection();
 			
-			if (!canNavigateTo(dir, passdoors, true))
+			if (!o.canNavigateTo(dir, passdoors, true))
 				return false;
 			
 			if (!passbeasts && position != tmpp && o.hasMonsters())

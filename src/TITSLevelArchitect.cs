@@ -223,7 +223,7 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
             {
                 Debug.Log("[ENGINE] procedural generation (no level data)");
                 lvlmap = buildlevel_proc();
-                // When ok is false the existence check itself failed, and no launch follows.
+                // When ok is false the existence check itself failed: the level is played unscored.
                 if (ok) //no level data online, creating
                 {
                     // The checksum goes first and the level data only after it succeeds, so a
@@ -272,6 +272,10 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
 
 
                     });
+                }
+                else
+                {
+                    launchgame(lvlmap, false);
                 }
             }
         });

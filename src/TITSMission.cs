@@ -217,10 +217,7 @@ class TITSMission_Killall : TITSMission
 class TITSMission_Explore : TITSMission
 {
     int target = -1;
-    /// <summary>
-    /// Static, so visited positions carry over from one mission instance to the next.
-    /// </summary>
-    static List<Position> history = new List<Position>();
+    List<Position> history = new List<Position>();
 
     public override string getCode()
     {

@@ -153,7 +153,7 @@ public class UserInfoControl : MonoBehaviour
 
         if ( string.IsNullOrEmpty(smail.text) )
         {
-            Debug.Log(rmail.text);
+            Debug.Log(smail.text);
 
             showerror( "$mail_is_mandatory" );
             return;
@@ -231,7 +231,7 @@ public class UserInfoControl : MonoBehaviour
             return;
         }
 
-        if (GameState.exists(lbl))
+        if (GameState.exists(GameState.mapname(UTILS.toIdString(lbl), GameState.SCOPE.PARAMETER)))
         {
             error.text = GameState.retrl(lbl);
         }
