@@ -47,3 +47,21 @@ public static class Isolated
             Array.IndexOf(OWN, name.Name) >= 0 ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
     }
 }
+
+/// <summary>Starts the game as the host does and opens one of its scenes directly.</summary>
+public static class Kit
+{
+    public static void Open(int buildIndex)
+    {
+        Scenes.Register();
+        EngineHost.LoadFirstScene();
+        EngineHost.Run(() => UnityEngine.SceneManagement.SceneManager.LoadScene(buildIndex));
+        EngineHost.Frames(2);
+    }
+
+    /// <summary>Typed commands, as a player gives them to the host.</summary>
+    public static void Type(params string[] commands)
+    {
+        foreach (string c in commands) Program.Command(c);
+    }
+}
