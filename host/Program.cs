@@ -14,8 +14,7 @@ public static class Program
     public static void Main()
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-        Scenes.Register();
-        EngineHost.LoadFirstScene();
+        Boot();
         EngineHost.Frame();
         string line;
         while (!EngineHost.HasQuit && (line = Console.ReadLine()) != null)
@@ -24,6 +23,14 @@ public static class Program
             Console.WriteLine("> " + line);
             if (!Command(line)) break;
         }
+    }
+
+    /// <summary>Loads build index 0 as Unity does, on a phone whose accelerometer reads gravity.</summary>
+    public static void Boot()
+    {
+        Input.acceleration = new Vector3(0, -1, 0);
+        Scenes.Register();
+        EngineHost.LoadFirstScene();
     }
 
     /// <summary>Runs one typed command; false on quit.</summary>
@@ -90,7 +97,12 @@ public static class Program
     static void Click(GameObject target)
     {
         Button b = target.GetComponent<Button>();
-        if (b != null) { EngineHost.Run(() => b.onClick.Invoke()); return; }
+        if (b != null)
+        {
+            if (b.interactable) EngineHost.Run(() => b.onClick.Invoke());
+            else Console.WriteLine(target.name + " is not interactable");
+            return;
+        }
         Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
         Input.SetKey(KeyCode.Mouse0, true); EngineHost.Frame(); Input.SetKey(KeyCode.Mouse0, false);
     }

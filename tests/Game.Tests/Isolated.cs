@@ -17,9 +17,20 @@ public static class Isolated
 {
     static readonly string[] OWN = { "Game", "UnityEngine", "Firebase", "Cardboard", "Host", "Game.Tests" };
 
+    public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Runs the body with a fresh data folder, deleted afterwards.</summary>
     public static void Run(Action body)
     {
-        string data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        string data = NewDataDir();
+        try { Run(body, data); }
+        finally { try { Directory.Delete(data, true); } catch (IOException) { } }
+    }
+
+    /// <summary>Runs the body on the given data folder, kept afterwards: a later run on it is the
+    /// game started again on the same device.</summary>
+    public static void Run(Action body, string data)
+    {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
         var context = new Context();
         try
@@ -36,7 +47,6 @@ public static class Isolated
         finally
         {
             context.Unload();
-            try { Directory.Delete(data, true); } catch (IOException) { }
         }
     }
 
@@ -54,8 +64,7 @@ public static class Kit
 {
     public static void Open(int buildIndex)
     {
-        Scenes.Register();
-        EngineHost.LoadFirstScene();
+        Program.Boot();
         EngineHost.Run(() => UnityEngine.SceneManagement.SceneManager.LoadScene(buildIndex));
         EngineHost.Frames(2);
     }

@@ -6,8 +6,7 @@ public class StartTests
     [Fact]
     public void A_new_player_goes_from_the_loader_through_the_title_and_the_selection_to_the_dungeon() => Isolated.Run(() =>
     {
-        Scenes.Register();
-        EngineHost.LoadFirstScene();
+        Program.Boot();
         EngineHost.RunSeconds(17);
         Assert.Equal("title-screen", APIGateway.UnityLevelName());
         Program.Command("click basic3d");

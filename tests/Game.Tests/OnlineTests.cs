@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class OnlineTests
+{
+    static string Data(string file) => Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "firebase", file);
+
+    static void Write(string file, string json)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Data(file)));
+        File.WriteAllText(Data(file), json);
+    }
+
+    static void Online() => Write("remote-config.json", "{\"_is_remote\": true, \"_max_seed\": 20, \"_debug_start\": \"hello\"}");
+
+    static string Shown(string name) => GameObject.Find(name).GetComponent<Text>().text;
+
+    static void StartGame()
+    {
+        Program.Boot();
+        EngineHost.RunSeconds(17.5f);
+    }
+
+    [Fact]
+    public void A_new_player_registers_then_is_signed_in_from_the_cache_at_each_start()
+    {
+        string device = Isolated.NewDataDir();
+        Isolated.Run(() =>
+        {
+            Online();
+            StartGame();
+            Assert.Equal("userinfo", APIGateway.UnityLevelName());
+            Kit.Type("type register-mail alice@example.com", "type register-password secret1", "type register-nickname Alice",
+                "click check-nickname", "click register", "wait 2");
+            Assert.Equal("title-screen", APIGateway.UnityLevelName());
+            Assert.Contains("\"alice\"", File.ReadAllText(Data("database.json")));
+            Assert.Equal("alice@example.com", PlayerPrefs.GetString("_online_user_mail"));
+            Kit.Type("click basic3d", "wait 2");
+        }, device);
+        Isolated.Run(() =>
+        {
+            string log = "";
+            Application.logMessageReceived += (m, s, t) => log += m + "\n";
+            StartGame();
+            Assert.True(FGateway.FirebaseManager.isOnlineAndAuthentified());
+            Assert.Equal("alice", GameState.retr("#nickname"));
+            Assert.Contains("msg=hello", log);
+            Assert.Equal("gameselection", APIGateway.UnityLevelName());
+            Assert.Equal(20, RandomManager.getMaxSeed());
+            Assert.Equal(GameState.retrl("$startinfo"), GameObject.Find("info").GetComponent<TextMesh>().text);
+        }, device);
+        Isolated.Run(() =>
+        {
+            GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "wrong", nickname = "alice" });
+            StartGame();
+            Assert.Equal("userinfo", APIGateway.UnityLevelName());
+            Kit.Type("click signin", "wait 1");
+            Assert.Equal("Wrong password", Shown("error"));
+            Kit.Type("type signin-mail nobody@example.com", "click signin", "wait 1");
+            Assert.Equal("Unknown user", Shown("error"));
+            Kit.Type("type signin-mail alice@example.com", "type signin-password secret1", "click signin", "wait 2");
+            Assert.Equal("gameselection", APIGateway.UnityLevelName());
+            Assert.Equal("secret1", GameSettings.readOnlineUserCache().password);
+        }, device);
+        Directory.Delete(device, true);
+    }
+
+    [Fact]
+    public void The_account_screen_checks_its_fields_and_the_nickname_and_can_play_offline() => Isolated.Run(() =>
+    {
+        Online();
+        Write("database.json", "{\"nicknames\": {\"bob\": {\"uid\": \"someone\"}}}");
+        StartGame();
+        Kit.Type("click register");
+        Assert.Equal("Mail is mandatory", Shown("error"));
+        Kit.Type("type register-mail bob@example.com", "click register");
+        Assert.Equal("Password is mandatory", Shown("error"));
+        Kit.Type("type register-password secret1", "click register");
+        Assert.Equal("Nickname is mandatory", Shown("error"));
+        Kit.Type("type register-nickname Bob", "click check-nickname", "wait 1");
+        Assert.Equal("Nickname already taken", Shown("error"));
+        Assert.False(GameObject.Find("register").GetComponent<Button>().interactable);
+        Kit.Type("click offline", "wait 2");
+        Assert.Equal("title-screen", APIGateway.UnityLevelName());
+        Assert.False(FGateway.FirebaseManager.isOnline());
+    });
+
+    [Fact]
+    public void Offline_the_game_skips_the_account_screen_and_keeps_the_saved_nickname()
+    {
+        string device = Isolated.NewDataDir();
+        Isolated.Run(() =>
+        {
+            StartGame();
+            Assert.Equal("title-screen", APIGateway.UnityLevelName());
+            GameState.store("#nickname", "carol");
+        }, device);
+        Isolated.Run(() =>
+        {
+            StartGame();
+            Assert.False(FGateway.FirebaseManager.isOnline());
+            Assert.Equal("carol", GameState.retr("#nickname"));
+        }, device);
+        Directory.Delete(device, true);
+    }
+}
