@@ -1,7 +1,7 @@
 // Local stand-in for the Firebase SDK (not Google's code): replaces Firebase.Database (realtime
 // database). The whole tree is one JSON document in <data folder>/firebase/database.json, read
 // for each call and rewritten at once on each write. Paths split on '/'. Like the service, null
-// values and empty objects/arrays are not stored. No server rules.
+// values and empty objects/arrays are not stored. Writes pass the server rules (Rules.cs) first.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace Firebase.Database
 {
-	public enum DatabaseError { UnknownError = 1 }
+	public enum DatabaseError { UnknownError = 1, PermissionDenied }
 
 	public sealed class FirebaseDatabase
 	{
@@ -92,7 +92,7 @@ namespace Firebase.Database
 
 		Task write (Func<JsonNode> make) {
 			try {
-				JsonNode value = FirebaseDatabase.clean (make ()), root = db.load ();
+				JsonNode value = FirebaseDatabase.clean (make ()), before = db.load (), root = before?.DeepClone ();
 				if (path.Length == 0)
 					root = value;
 				else if (value != null) {
@@ -112,6 +112,9 @@ namespace Firebase.Database
 						root = FirebaseDatabase.clean (root);
 					}
 				}
+				string refused = Rules.check (path, before, root);
+				if (refused != null)
+					return FirebaseApp.fail<int> ((int)DatabaseError.PermissionDenied, refused);
 				db.save (root);
 				return Task.CompletedTask;
 			} catch (Exception e) {
