@@ -5,11 +5,12 @@ using System;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program
 {
-    const string USAGE = "usage: look YAW PITCH [ROLL] | lookat NAME | trigger | tilt left|right | flick left|right | key NAME | axis NAME VALUE | click NAME | type NAME TEXT | frames N | wait SECONDS | show | quit";
+    const string USAGE = "usage: look YAW PITCH [ROLL] | lookat NAME | trigger | tilt left|right | flick left|right | key NAME | axis NAME VALUE | click NAME | drag DX DY | type NAME TEXT | frames N | wait SECONDS | show | quit";
 
     public static void Main()
     {
@@ -56,7 +57,8 @@ public static class Program
                 case "key":
                     KeyCode k = (KeyCode)Enum.Parse(typeof(KeyCode), w[1], true);
                     Input.SetKey(k, true); EngineHost.Frame(); Input.SetKey(k, false); break;
-                case "axis": Input.SetAxis(w[1], f(2)); break;
+                case "axis": Input.SetAxis(string.Join(" ", w[1..^1]), f(w.Length - 1)); break;
+                case "drag": EngineHost.Run(() => UIControls.instance.OnDrag(new PointerEventData(EventSystem.current) { delta = new Vector2(f(1), f(2)) })); break;
                 case "click": Click(Named(w[1])); break;
                 case "type": EngineHost.Run(() => Named(w[1]).GetComponent<InputField>().text = string.Join(" ", w.Skip(2))); break;
                 case "frames": EngineHost.Frames(int.Parse(w[1])); return true;
@@ -119,6 +121,9 @@ public static class Program
         InteractiveObject io = Controller.isInstanciated() ? InteractiveObject.getCio() : null;
         if (io != null)
             Console.WriteLine("  gaze: {0} [{1} | {2} | {3}]", io.name, io.getSightHint(), io.getLeftHint(), io.getRightHint());
+        if (Controller.isInstanciated())
+            Console.WriteLine("  player: {0} heading {1:F0} {2}", Controller.getPlayerTransform().position, Controller.getPlayerAzimuth(),
+                Controller.isWalkingFast() ? "running" : Controller.isWalking() ? "walking" : "still");
         Console.WriteLine("  scene: {0}", APIGateway.UnityLevelName());
     }
 }

@@ -16,7 +16,7 @@ public class GameSettings : MonoBehaviour
     /// <summary>
     /// /*!\brief Indicateur android
     /// </summary>
-    private static bool android = true;
+    private static bool android = Application.platform == RuntimePlatform.Android;
 
     /// <summary>
     /// the menu sfx level
