@@ -314,8 +314,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
                 r.material.SetTexture("_MainTex", sprite.texture);
                 r.sortingLayerID = SortingLayer.NameToID("HUD");
 
-                // Only image options add their sprite height here; text options add _mc_step.y
-                // instead. So a menu that mixes both kinds combines positive and negative heights.
+                // Image options add their sprite height here; text options add the height of one
+                // step.
                 total.y += sprite.bounds.size.y;
 
                 // The plane is scaled inversely to the sprite's pixels per unit. A sprite at 150
@@ -331,7 +331,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
 
             } else {
 
-                obj = GameObject.CreatePrimitive(PrimitiveType.Plane);
+                obj = GameObject.CreatePrimitive(PrimitiveType.Quad);
                 // For text choices the TextMesh lives on obj_root, while the clickable background
                 // plane is obj. Both are parented to _mcroot separately, so they are moved and
                 // rotated separately.
@@ -357,7 +357,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
                 obj.transform.localScale = _mc_bg_scale;
 
                 cradjust = _mc_bg_offset;
-                total.y += _mc_step.y;
+                total.y -= _mc_step.y;
             }
 
 
@@ -382,8 +382,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
         // Centres the menu vertically on the anchor. With four options and a step of -0.06 the y
         // offset becomes -0.06 * 4 / -2 = 0.12.
         _mc_offset.y = _mc_step.y * options.Length / -2;
-        // Height reported by getXChoiceOffset. For four text options total.y is 4 * -0.06 = -0.24,
-        // giving -0.24 * 2 + (-0.06 * 4) = -0.72.
+        // Height reported by getXChoiceOffset. For four text options total.y is 4 * 0.06 = 0.24,
+        // giving 0.24 * 2 + (-0.06 * 4) = 0.24.
         _mc_height = total.y * 2.0f + (_mc_step.y * options.Length);
 
         _mcroot.transform.localScale = Vector3.one;

@@ -101,6 +101,8 @@ namespace UnityEngine
                 foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(type, true);
+            // Like Unity, a box added beside a mesh takes the mesh's bounds.
+            if (c is BoxCollider box && GetComponent<MeshFilter>()?.sharedMesh is Mesh m && m) { box.center = m.bounds.center; box.size = m.bounds.size; }
             Engine.Attach(this, c);
             Engine.Sync(c);
             return c;

@@ -100,7 +100,9 @@ public class DungeonTests
         Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
         Assert.Equal("Open the door", Text("choice-root-0"));
         Assert.Equal("Listen at the door", Text("choice-root-1"));
-        Kit.Type("click choice-root-bg-0", "wait 1");
+        Kit.Type("click choice-root-bg-1", "wait 1");
+        Assert.Contains("Player listens to door", TITSGame.last(1));
+        Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5", "click choice-root-bg-0", "wait 1");
         Assert.Equal(Position.from(1, 2, 0), TITSPlayer.getPosition());
         Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
         Assert.Equal("Pick the lock", Text("choice-root-0"));
