@@ -17,7 +17,6 @@ public static partial class Scenes
     static void Dungeon()
     {
         PlayerRig();
-        Common(true);
         // the game carries player-span to the player's block: the rig rides on it
         var span = Go("player-span");
         Transform rig = GameObject.FindWithTag("Player").transform;

@@ -429,6 +429,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
         Destroy(_mcroot);
         _mcroot = null;
         xchoice_source = null;
+        // A panel still open below the menu gets its layer back.
+        target_layer = VRUI_LAYER.GAME_MED;
     }
 
     public static bool isMCInstanciatedBy(InteractiveObject io) {

@@ -125,6 +125,25 @@ public class DungeonTests
     });
 
     [Fact]
+    public void Open_panels_take_the_world_out_of_the_ui_layer_and_a_closed_menu_gives_its_panel_back() => Isolated.Run(() =>
+    {
+        Level(1);
+        Assert.True(Controller.isInLayer(VRUI_LAYER.VIEWPORT_ANY));
+        Logic("inventory showlist");
+        EngineHost.Frames(2);
+        Assert.False(Controller.isInLayer(VRUI_LAYER.VIEWPORT_ANY));
+        Do(() => AugmentedPlayerManager.instanciateMC(UTILS.GlobalFind("slot0").GetComponent<InteractiveObject>(), null, true, true, true));
+        EngineHost.Frames(2);
+        Assert.False(Controller.isInLayer(VRUI_LAYER.GAME_LOW));
+        Do(AugmentedPlayerManager.discardMC);
+        EngineHost.Frames(2);
+        Assert.True(Controller.isInLayer(VRUI_LAYER.GAME_LOW));
+        Logic("inventory hidelist");
+        EngineHost.RunSeconds(1);
+        Assert.True(Controller.isInLayer(VRUI_LAYER.VIEWPORT_ANY));
+    });
+
+    [Fact]
     public void Escape_in_the_level_returns_to_the_title() => Isolated.Run(() =>
     {
         Level(1);
