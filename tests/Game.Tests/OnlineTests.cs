@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Firebase.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -103,6 +105,69 @@ public class OnlineTests
             StartGame();
             Assert.False(FGateway.FirebaseManager.isOnline());
             Assert.Equal("carol", GameState.retr("#nickname"));
+        }, device);
+        Directory.Delete(device, true);
+    }
+
+    /// <summary>From the selection: the first OK shows the level, the second starts it; the player
+    /// then goes through the first door or not, and is beaten.</summary>
+    static void PlayLevelOne(bool move)
+    {
+        Kit.Type("lookat ok", "wait 3", "look 0 0", "wait 1", "lookat ok", "wait 3");
+        Assert.Equal("dungeon", APIGateway.UnityLevelName());
+        if (move) Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5", "click choice-root-bg-0", "wait 1");
+        EngineHost.Run(() =>
+        {
+            for (int i = TITSGame.getRemainingLifePoints(); i > 0; i--) TITSGame.hitplayer();
+            TITSGame.newturn();
+        });
+        Kit.Type("wait 1");
+    }
+
+    static void Register(string nick)
+    {
+        StartGame();
+        Kit.Type("type register-mail " + nick + "@example.com", "type register-password secret1", "type register-nickname " + nick,
+            "click check-nickname", "click register", "wait 2", "click basic3d", "wait 2");
+    }
+
+    [Fact]
+    public void Levels_and_scores_are_stored_online_and_only_a_higher_score_replaces_the_best()
+    {
+        string device = Isolated.NewDataDir();
+        Isolated.Run(() =>
+        {
+            Online();
+            Register("alice");
+            PlayLevelOne(true);
+            string db = File.ReadAllText(Data("database.json"));
+            Assert.Contains("\"checksums\"", db);
+            Assert.Contains("\"levels\"", db);
+            Assert.Contains("\"EXPLORE\"", db);
+            Assert.Contains("\"score-checksums\"", db);
+            Assert.Contains("\"log\"", db);
+            Assert.True(GameState.retrb("mission:highscore"));
+            Assert.Equal(115, GameState.retrn("mission:score"));
+            Assert.Contains(FirebaseAnalytics.Recorded, r => r.Name == "post_score" && Convert.ToInt64(r.Parameters["score"]) == 115);
+            Assert.Contains(FirebaseAnalytics.Recorded, r => r.Kind == "screen" && r.Name == "1");
+            GameSettings.markOnlineuserCacheDirty();
+        }, device);
+        Isolated.Run(() =>
+        {
+            Register("bob");
+            PlayLevelOne(false);
+            Assert.Equal(55, GameState.retrn("mission:score"));
+            Assert.True(GameState.retrb("mission:validscore"));
+            Assert.False(GameState.retrb("mission:highscore"));
+            GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "secret1", nickname = "alice" });
+        }, device);
+        Isolated.Run(() =>
+        {
+            StartGame();
+            Assert.Equal("alice", FGateway.FirebaseManager.getUserDisplayName());
+            Kit.Type("lookat ok", "wait 3");
+            Assert.Equal("alice\n115", GameObject.Find("score-info").GetComponent<TextMesh>().text);
+            Assert.EndsWith(GameState.retrl("$explore"), GameObject.Find("level-info").GetComponent<TextMesh>().text);
         }, device);
         Directory.Delete(device, true);
     }
