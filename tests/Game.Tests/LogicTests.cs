@@ -79,7 +79,7 @@ public class LogicTests
         string file = Path.GetTempFileName();
         File.WriteAllText(file, "hello");
         L("fetchurl _t " + new Uri(file).AbsoluteUri, "fetchurl _u file:///nowhere/x.txt");
-        for (int i = 0; i < 100 && (V("_t:loaded") == null || V("_u:error") == null); i++) EngineHost.Frame();
+        for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 10000 && (V("_t:loaded") == null || V("_u:error") == null);) EngineHost.Frame();
         File.Delete(file);
         Assert.Equal("hello", V("_t"));
         Assert.Equal("1", V("_u:error"));
