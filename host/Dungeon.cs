@@ -28,7 +28,9 @@ public static partial class Scenes
         var sun = Go("realtime-light", null, new Vector3(0, 10, 0));
         sun.tag = "realtime-light";
         sun.AddComponent<Light>();
-        Shape("ground", Go("level-surroundings").transform, new Vector3(0, -0.1f, 0), 50);
+        var surroundings = Go("level-surroundings").transform;
+        Shape("ground", surroundings, new Vector3(0, -0.1f, 0), 50);
+        Shape("mist", surroundings, new Vector3(0, 1, 0), 50).AddComponent<Weather>();
         Scripted("menu", span.transform, new Vector3(0, 0.2f, 0.6f), VRUI_LAYER.GAME_VERYHIGH); // at the feet: opens the game menu
 
         // the level: templates under blocks (hidden once the level is drawn), the drawn level under level
@@ -43,6 +45,7 @@ public static partial class Scenes
             var b = Go(n, arch.blocksroot).AddComponent<TITSBlock>();
             Shape("floor", b.transform, Vector3.zero).transform.localScale = new Vector3(5, 0.1f, 3);
             b.starter = n == "start";
+            if (n.StartsWith("room")) b.projectorlight = Resources.Load<TITSProjector>("projectors/room-light");
             b.alternative_rooms = new List<TITSRoom>();
             foreach (string r in n.StartsWith("room") ? new[] { "hall", "cell" } : new[] { "passage" })
                 b.alternative_rooms.Add(Resources.Load<TITSRoom>("rooms/" + r));

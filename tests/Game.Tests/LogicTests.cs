@@ -76,6 +76,11 @@ public class LogicTests
     public void Scene_utils_fetch_a_file_into_a_variable_and_fast_forward_the_level_clock() => Isolated.Run(() =>
     {
         Empty();
+        L("seek 2 10");
+        Assert.Equal(10, Time.timeScale);
+        EngineHost.RunSeconds(0.5f);
+        Assert.Equal(1, Time.timeScale);
+        Assert.InRange(Time.timeSinceLevelLoad, 2, 3);
         string file = Path.GetTempFileName();
         File.WriteAllText(file, "hello");
         L("fetchurl _t " + new Uri(file).AbsoluteUri, "fetchurl _u file:///nowhere/x.txt");
@@ -83,11 +88,6 @@ public class LogicTests
         File.Delete(file);
         Assert.Equal("hello", V("_t"));
         Assert.Equal("1", V("_u:error"));
-        L("seek 2 10");
-        Assert.Equal(10, Time.timeScale);
-        EngineHost.RunSeconds(0.5f);
-        Assert.Equal(1, Time.timeScale);
-        Assert.InRange(Time.timeSinceLevelLoad, 2, 3);
     });
 
     // ---- the logic language ----
