@@ -1,6 +1,6 @@
 // Stand-in for the Cardboard VR SDK (not Google's code): the headset's state (VR mode, display
 // options, the trigger button, the head pose the host reports) and CardboardAudioSource, which
-// prints what it plays like the engine's AudioSource.
+// plays through the engine's AudioSource.
 using UnityEngine;
 
 public class Cardboard
@@ -45,28 +45,12 @@ public static class CardboardControl
     public static void RequestHeadUpdate() { }
 }
 
+/// <summary>The SDK's spatialized source: here it plays through the AudioSource beside it.</summary>
+[RequireComponent(typeof(AudioSource))]
 public class CardboardAudioSource : MonoBehaviour
 {
-    public AudioClip clip;
-    public float volume = 1, pitch = 1;
-    public bool loop;
-    float start, pausedAt = -1;
-    bool playing;
-
-    public bool isPlaying
-    {
-        get
-        {
-            if (playing && pausedAt < 0 && !loop && clip && clip.length > 0 && Time.time - start >= clip.length / Mathf.Max(pitch, 1e-3f)) playing = false;
-            return playing && pausedAt < 0;
-        }
-    }
-    void Print(string what, AudioClip c, float vol) => AudioSource.Print(this, what, c, vol);
-
-    public void Play() { playing = true; pausedAt = -1; start = Time.time; Print(loop ? "plays (loop)" : "plays", clip, volume); }
-    /// <summary>Pausing a paused source does nothing; Play resumes from the start.</summary>
-    public void Pause() { if (playing && pausedAt < 0) { pausedAt = Time.time; Print("pauses", clip, volume); } }
-    public void Stop() { if (playing) Print("stops", clip, volume); playing = false; pausedAt = -1; }
-    public void PlayOneShot(AudioClip c) => PlayOneShot(c, 1);
-    public void PlayOneShot(AudioClip c, float volumeScale) => Print("plays once", c, volume * volumeScale);
+    AudioSource Source => GetComponent<AudioSource>();
+    public void Play() => Source.Play();
+    public void Pause() => Source.Pause();
+    public void PlayOneShot(AudioClip c) => Source.PlayOneShot(c);
 }
