@@ -1,7 +1,6 @@
 // The dungeon level (build index 4) and the prefabs the game instantiates by name.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 public static partial class Scenes
@@ -95,7 +94,7 @@ public static partial class Scenes
         io.distance = distance;
         io.autohide = false;
         io.activeEvent = InteractiveObject.EVENT_ACCEPT.DIRECT_ONLY;
-        io.Set("bridge_mode", Enum.Parse(typeof(InteractiveObject).GetNestedType("D3BRIDGE", BindingFlags.NonPublic), "FULL_MODE"));
+        FullMode(io);
         return io;
     }
 
