@@ -168,6 +168,9 @@ public class OnlineTests
             Kit.Type("lookat ok", "wait 3");
             Assert.Equal("alice\n115", GameObject.Find("score-info").GetComponent<TextMesh>().text);
             Assert.EndsWith(GameState.retrl("$explore"), GameObject.Find("level-info").GetComponent<TextMesh>().text);
+            Kit.Type("look 0 0", "wait 1", "lookat next", "wait 3");
+            Assert.Equal(2, GameState.retrn("#seed"));
+            Assert.StartsWith("2 / 20", GameObject.Find("level-info").GetComponent<TextMesh>().text);
         }, device);
         Directory.Delete(device, true);
     }
