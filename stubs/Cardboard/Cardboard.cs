@@ -19,7 +19,6 @@ public class Cardboard
     Cardboard()
     {
         EngineHost.FrameEnded += () => Triggered = false;
-        EngineHost.Resetting += Defaults;
         Defaults();
     }
     void Defaults()

@@ -50,8 +50,6 @@ namespace Firebase.Analytics
 
 		static bool enabled = true;
 
-		internal static void reset () { Recorded.Clear (); enabled = true; }
-
 		static void record (string kind, string name, params Parameter[] ps) {
 			var r = new AnalyticsRecord { Kind = kind, Name = name };
 			foreach (var p in ps ?? new Parameter[0])

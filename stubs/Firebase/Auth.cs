@@ -84,8 +84,6 @@ namespace Firebase.Auth
 			}
 		}
 
-		internal static void reset () { _default = null; }
-
 		public FirebaseUser CurrentUser { get; private set; }
 
 		public Task<FirebaseUser> SignInWithEmailAndPasswordAsync (string email, string password) {

@@ -29,8 +29,6 @@ namespace Firebase.Database
 			}
 		}
 
-		internal static void reset () { _default = null; }
-
 		public DatabaseReference GetReference (string path) { return new DatabaseReference (this, path); }
 
 		internal JsonNode load () {

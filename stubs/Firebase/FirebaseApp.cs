@@ -50,19 +50,6 @@ namespace Firebase
 			}
 		}
 
-		/// <summary>
-		/// Not Firebase's (test hook): forgets every default instance and all in-memory state
-		/// (signed-in user, remote config defaults/values, recorded analytics), so the next use
-		/// reads GAME_DATA_DIR again. Files on disk are left as they are.
-		/// </summary>
-		public static void ResetLocalState () {
-			_default = null;
-			Auth.FirebaseAuth.reset ();
-			Database.FirebaseDatabase.reset ();
-			RemoteConfig.FirebaseRemoteConfig.reset ();
-			Analytics.FirebaseAnalytics.reset ();
-		}
-
 		internal static Task<T> fail<T> (int code, string message) {
 			var tcs = new TaskCompletionSource<T> ();
 			tcs.SetException (new FirebaseException (code, message));

@@ -53,13 +53,6 @@ namespace Firebase.RemoteConfig
 
 		public static ConfigInfo Info { get; private set; } = new ConfigInfo ();
 
-		internal static void reset () {
-			defaults = new Dictionary<string, string> ();
-			active = new Dictionary<string, string> ();
-			fetched = null;
-			Info = new ConfigInfo ();
-		}
-
 		public static void SetDefaults (IDictionary<string, object> values) {
 			defaults = new Dictionary<string, string> ();
 			foreach (var kv in values)

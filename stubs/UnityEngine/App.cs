@@ -51,7 +51,6 @@ namespace UnityEngine
         {
             if (Engine.loopThread == null || Engine.loopThread == System.Threading.Thread.CurrentThread) logMessageReceived?.Invoke(condition, stackTrace, type);
         }
-        internal static void Reset() { quit = false; logMessageReceived = null; backgroundLoadingPriority = ThreadPriority.BelowNormal; }
     }
 
     public static class Debug
@@ -89,7 +88,6 @@ namespace UnityEngine
         public static int width => 1280;
         public static int height => 720;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        internal static void Reset() { sleepTimeout = SleepTimeout.SystemSetting; }
     }
 
     public static class QualitySettings
@@ -97,7 +95,6 @@ namespace UnityEngine
         public static int pixelLightCount { get; set; } = 4;
         public static int masterTextureLimit { get; set; }
         public static int antiAliasing { get; set; }
-        internal static void Reset() { pixelLightCount = 4; masterTextureLimit = 0; antiAliasing = 0; }
     }
 
     public static class Handheld

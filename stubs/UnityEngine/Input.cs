@@ -35,6 +35,5 @@ namespace UnityEngine
         }
 
         internal static void EndFrame() { down.Clear(); up.Clear(); }
-        internal static void Reset() { axes.Clear(); held.Clear(); down.Clear(); up.Clear(); mousePosition = acceleration = Vector3.zero; }
     }
 }

@@ -156,6 +156,5 @@ namespace UnityEngine
             Directory.CreateDirectory(DataDir);
             File.WriteAllText(FilePath, j.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
         }
-        internal static void Reset() { lock (gate) prefs = null; }
     }
 }

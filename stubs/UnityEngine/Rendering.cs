@@ -207,7 +207,6 @@ namespace UnityEngine
         public static Color fogColor { get; set; } = Grey;
         static Color Grey => new Color(0.5f, 0.5f, 0.5f);
         static Material Sky() => new Material(Shader.Find("Skybox/Procedural")) { name = "Default-Skybox" };
-        internal static void Reset() { skybox = Sky(); fogColor = Grey; }
     }
 
     public class ParticleSystem : Component

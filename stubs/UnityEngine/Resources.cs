@@ -83,6 +83,5 @@ namespace UnityEngine
             }
             return r.ToArray();
         }
-        internal static void Reset() { lock (cache) cache.Clear(); }
     }
 }

@@ -20,7 +20,7 @@ namespace UnityEngine
     {
         /// <summary>Length of every frame, in unscaled seconds.</summary>
         public const float FrameTime = 1f / 30f;
-        internal static event Action FrameEnded, Resetting;
+        internal static event Action FrameEnded;
 
         public static void RegisterScene(int buildIndex, string name, Action build) => Engine.scenes[buildIndex] = (name, build);
         public static void RegisterPrefab(string name, Func<GameObject> build) => Engine.prefabBuilders[name] = build;
@@ -41,16 +41,6 @@ namespace UnityEngine
         }
         /// <summary>True once the game called Application.Quit.</summary>
         public static bool HasQuit => Application.quit;
-        /// <summary>Leaves the engine as freshly started: objects dropped without messages, registrations,
-        /// time, input, PlayerPrefs cache and settings cleared.</summary>
-        public static void Reset()
-        {
-            Engine.Reset();
-            Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Application.Reset(); Random.Reset();
-            Screen.Reset(); RenderSettings.Reset(); QualitySettings.Reset(); Resources.Reset();
-            EventSystems.EventSystem.current = null;
-            Resetting?.Invoke();
-        }
         internal static void EndFrame() { Input.EndFrame(); FrameEnded?.Invoke(); }
     }
 
@@ -91,7 +81,6 @@ namespace UnityEngine
             time += deltaTime; unscaledTime += EngineHost.FrameTime;
         }
         internal static void LevelLoaded() => levelLoad = time;
-        internal static void Reset() { time = unscaledTime = deltaTime = levelLoad = 0; frameCount = 0; timeScale = 1; }
     }
 
     public class YieldInstruction { }
@@ -139,20 +128,6 @@ namespace UnityEngine
         internal static int activeScene = -1;
         internal static LoopScheduler scheduler = new LoopScheduler();
         internal static Thread loopThread;
-
-        internal static void Reset()
-        {
-            foreach (var go in objects.Concat(prefabs.Values).ToArray()) Drop(go);
-            objects.Clear(); scenes.Clear(); prefabBuilders.Clear(); prefabs.Clear(); liveList.Clear(); startQueue.Clear();
-            coroutines.Clear(); pendingDestroy.Clear(); overlaps.Clear();
-            created = null; suspend = 0; pendingLoad = null; activeScene = -1; loopThread = null;
-            scheduler = new LoopScheduler();
-            static void Drop(GameObject go)
-            {
-                go.destroyed = true; foreach (var c in go.comps) c.destroyed = true;
-                foreach (var ch in go.tr.children) Drop(ch.gameObject);
-            }
-        }
 
         // ---- objects and lifecycle ----
         internal static void Register(GameObject go) { objects.Add(go); created?.Add(go); }
