@@ -1,3 +1,4 @@
+using static Kit;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -17,18 +18,9 @@ public class ComponentTests
         if (parent != null) go.transform.SetParent(parent, false);
         return go;
     }
-    static void Logic(string line) => EngineHost.Run(() => LogicItem.process(new LogicItem(line)));
     /// <summary>Holds a head roll (positive: left) for a while, as the player types it to the host.</summary>
     static void Roll(float z, float seconds) =>
         Kit.Type(System.FormattableString.Invariant($"look 0 0 {z}"), System.FormattableString.Invariant($"wait {seconds}"), "look 0 0", "frames 3");
-    static string Printed(System.Action a)
-    {
-        var o = System.Console.Out;
-        var w = new System.IO.StringWriter();
-        System.Console.SetOut(w);
-        try { a(); } finally { System.Console.SetOut(o); }
-        return w.ToString();
-    }
     static void Wall(Vector3 at)
     {
         var w = GameObject.CreatePrimitive(PrimitiveType.Cube);

@@ -1,3 +1,4 @@
+using static Kit;
 using System;
 using System.Linq;
 using UnityEngine;
@@ -25,7 +26,6 @@ public class DungeonTests
     }
 
     static void Do(Action a) => EngineHost.Run(a);
-    static void Logic(string line) => Do(() => LogicItem.process(new LogicItem(line)));
     static TITSGameBlock At(int x, int y, int z) => LevelMap.getLevel().getTITSBlock(Position.from(x, y, z));
     static TITSGameBlock Here() => TITSPlayer.getBlock();
     static string Text(string name) => UTILS.GlobalFind(name).GetComponent<TextMesh>().text;

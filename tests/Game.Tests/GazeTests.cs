@@ -1,3 +1,4 @@
+using static Kit;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -7,7 +8,6 @@ public class GazeTests
     static GameObject N(string name) => UTILS.GlobalFind(name).gameObject;
     static string Text(string name) => N(name).GetComponent<TextMesh>().text;
     static string Cio() => InteractiveObject.getCio().name;
-    static void Logic(string line) => EngineHost.Run(() => LogicItem.process(new LogicItem(line)));
     static float Azimuth() => Mathf.Round(Controller.getPlayerAzimuth()) % 360;
     static float Turned() => Mathf.Round(AxisManager.getExtraAzimuth()) % 360;
 

@@ -69,6 +69,19 @@ public static class Kit
         EngineHost.Frames(2);
     }
 
+    /// <summary>One line of logic, run on the loop as the game runs its events.</summary>
+    public static void Logic(string line) => EngineHost.Run(() => LogicItem.process(new LogicItem(line)));
+
+    /// <summary>What the game prints while the action runs.</summary>
+    public static string Printed(Action a)
+    {
+        var o = Console.Out;
+        var w = new StringWriter();
+        Console.SetOut(w);
+        try { a(); } finally { Console.SetOut(o); }
+        return w.ToString();
+    }
+
     /// <summary>Typed commands, as a player gives them to the host.</summary>
     public static void Type(params string[] commands)
     {

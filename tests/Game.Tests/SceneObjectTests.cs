@@ -1,3 +1,4 @@
+using static Kit;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,16 +8,7 @@ public class SceneObjectTests
     static GameObject N(string name) => UTILS.GlobalFind(name).gameObject;
     static string Text(string name) => N(name).GetComponent<TextMesh>().text;
     static InteractiveObject Io(string name) => N(name).GetComponent<InteractiveObject>();
-    static void Logic(string line) => EngineHost.Run(() => LogicItem.process(new LogicItem(line)));
     static Material M(string n, Color c = default) => new Material(Shader.Find("Standard")) { name = n, color = c };
-    static string Printed(System.Action a)
-    {
-        var o = System.Console.Out;
-        var w = new System.IO.StringWriter();
-        System.Console.SetOut(w);
-        try { a(); } finally { System.Console.SetOut(o); }
-        return w.ToString();
-    }
     /// <summary>A small cube behind the player, inactive until dressed.</summary>
     static GameObject Cube(string name, float x, float z = -2)
     {
