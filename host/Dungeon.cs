@@ -82,8 +82,12 @@ public static partial class Scenes
         on.name = "action-on";
         var off = GameObject.CreatePrimitive(PrimitiveType.Quad);
         off.name = "action-off";
-        foreach (var s in new[] { on, off }) { s.transform.localScale = Vector3.one * 0.1f; s.SetActive(false); }
-        info.Set("spriteon", on).Set("spriteoff", off);
+        // the templates wait in an inactive holder, so their clones come out active
+        var templates = Go("action-templates", info.transform);
+        templates.SetActive(false);
+        foreach (var s in new[] { on, off }) { s.transform.SetParent(templates.transform, false); s.transform.localScale = Vector3.one * 0.1f; }
+        // the markers show while a choice panel holds the player in GAME_MED
+        info.Set("spriteon", on).Set("spriteoff", off).Set("layer", VRUI_LAYER.GAME_MED);
     }
 
     /// <summary>The bridge of an object run by the game's code: its layer, its reach, and gaze in 3D mode too.</summary>

@@ -110,12 +110,12 @@ public static class APIGateway {
     }
 
     /// <summary>
-    /// Plays a clip once on the shared sound-effect source.
+    /// Plays a clip once on the shared sound-effect source, at the menu sound level.
     /// </summary>
     public static void sfxplay(AudioClip clip, float volume = 1f) {
         if (!sfx)
             sfx = new GameObject("sfx").AddComponent<AudioSource>();
-        sfx.PlayOneShot(clip, volume);
+        sfx.PlayOneShot(clip, volume * GameSettings.getMenuSfxVolume());
     }
     #endregion
 

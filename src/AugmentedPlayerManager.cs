@@ -333,7 +333,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
 
                 obj = GameObject.CreatePrimitive(PrimitiveType.Quad);
                 // For text choices the TextMesh lives on obj_root, while the clickable background
-                // plane is obj. Both are parented to _mcroot separately, so they are moved and
+                // quad is obj. Both are parented to _mcroot separately, so they are moved and
                 // rotated separately.
                 TextMesh t = obj_root.AddComponent<TextMesh>();
                 Renderer cr = obj_root.GetComponent<Renderer>();
@@ -369,8 +369,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
             obj.transform.SetParent(_mcroot.transform);
 
             // Each choice sits one _mc_step lower than the previous, shifted back by the
-            // accumulated height so far. Because total keeps growing inside the loop, later rows
-            // are shifted more than earlier ones; the layout depends on the options' order.
+            // accumulated height so far, which a text row grows by one step: text rows sit two
+            // steps apart, the first one step down.
             obj_root.transform.localPosition = _mc_step * i - (obj_root.transform.rotation * total);
 
             obj.transform.localPosition = obj_root.transform.localPosition + cradjust;
@@ -379,7 +379,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
             obj.transform.rotation = obj_root.transform.rotation;
         }
 
-        // Centres the menu vertically on the anchor. With four options and a step of -0.06 the y
+        // Raises the menu by half a step per option. With four options and a step of -0.06 the y
         // offset becomes -0.06 * 4 / -2 = 0.12.
         _mc_offset.y = _mc_step.y * options.Length / -2;
         // Height reported by getXChoiceOffset. For four text options total.y is 4 * 0.06 = 0.24,

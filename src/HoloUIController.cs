@@ -108,11 +108,10 @@ public class HoloUIController : MonoBehaviour
         switch (state)
         {
             case 0:
-                // Offline, loadLevel starts the game itself, and the steps below still run after
-                // it.
+                // Stored first: offline, loadLevel drops it and starts the game itself.
+                GameState.store("#seed", seed);
                 loadLevel();
                 LogicItem.process("%hideplayer");
-                GameState.store("#seed", seed);
                 state = 1;
                 break;
             case 1:                

@@ -1,6 +1,5 @@
 /// <summary>
-/// I.o. causes the player to start running. The next one will cause the player to walk, normally. The walking speed class decides whether 
-/// this one causes walk or run. It should seems sensible.
+/// I.o. causes the player to start running: a stare runs a player who stands or walks, and halts a runner.
 /// </summary>
 public class IOFABRun : FABIOBase {
 

@@ -32,14 +32,16 @@ public class MaterialSetSwitcher : MonoBehaviour {
 
   /// <summary>
   /// Puts materials[set].materials[sindex] into renderer slot. Out-of-range indices are logged, and
-  /// then the array access still throws.
+  /// nothing is put.
   /// </summary>
   public Material set (int slot, int set, int sindex) {
     if (set >= this.materials.Length) {
       Debug.LogErrorFormat (this, "{0} is out of bound", sindex);
+      return null;
     }
     if (sindex >= materials[set].materials.Length) {
       Debug.LogErrorFormat (this, "{0} is out of bound", sindex);
+      return null;
     }
     if (this.materials[set].materials[sindex] == null) {
       return null;

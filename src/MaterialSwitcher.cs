@@ -48,8 +48,10 @@ public class MaterialSwitcher : MonoBehaviour {
 	/// sindex selects from materials, while the field index is the renderer slot being replaced.
 	/// </summary>
 	public void set( int sindex ){
-		if(sindex >= materials.Length)
+		if(sindex >= materials.Length){
 			Debug.LogErrorFormat(this, "{0} is out of bound", sindex);
+			return;
+		}
 		UTILS.switchMaterial( targetRenderer, index, materials[sindex] );
 	}
 

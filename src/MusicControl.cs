@@ -134,11 +134,11 @@ public class MusicControl : MonoBehaviour {
         ac.Play();
     }
 
-    public static void play(string clip, bool force = false, bool loop = false){
+    public static void play(string clip, bool force = false, bool? loop = null){
         if( trace )
             Debug.LogFormat("loading clip {0}", clip);
     	ac.clip = APIGateway.UnityLoadAudioClip(clip);
-        ac.loop = loop;
+        if(loop.HasValue) ac.loop = loop.Value; // else the source's own loop setting stands
         if(ac.clip == null){
             if( trace )
                 Debug.LogFormat("No asset found, using www for {0}", clip);

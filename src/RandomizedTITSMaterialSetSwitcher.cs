@@ -110,14 +110,16 @@ public class RandomizedTITSMaterialSetSwitcher : MonoBehaviour, IRandomized {
   }
 
   /// <summary>
-  /// An index out of range is logged but not guarded, so the array access after it throws.
+  /// An index out of range is logged, and nothing is put.
   /// </summary>
   public Material set (int slot, int set, int sindex) {
     if (set >= this.materials.Length) {
       Debug.LogErrorFormat (this, "{0} is out of bound", sindex);
+      return null;
     }
     if (sindex >= materials[set].materials.Length) {
       Debug.LogErrorFormat (this, "{0} is out of bound", sindex);
+      return null;
     }
     if (this.materials[set].materials[sindex] == null) {
       return null;

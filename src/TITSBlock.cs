@@ -322,7 +322,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
 
 
         if (furnroot) { // must always be heard no matter what
-            IMFurniture[] ifurns = furnroot.GetComponentsInChildren<IMFurniture>();
+            IMFurniture[] ifurns = furnroot.GetComponentsInChildren<IMFurniture>(true);
             foreach (IMFurniture ifurn in ifurns) {
                 // Only furniture managers in the player's own block (distance 0) are made ready.
                 ifurn.getManager().setReady(distance == 0);

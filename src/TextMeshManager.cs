@@ -8,7 +8,7 @@ public class TextMeshManager : MonoBehaviour {
 	/// <summary>
 	/// Sorting layer a text is drawn in; NONE keeps the renderer's own.
 	/// </summary>
-	public enum OVERLAY { NONE, HUD, TOP }
+	public enum OVERLAY { NONE }
 
 	private TextMesh _tm;
 

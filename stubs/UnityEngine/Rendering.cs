@@ -8,9 +8,9 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum LightProbeUsage { Off = 0, BlendProbes = 1, UseProxyVolume = 4, CustomProvided = 8 }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
+    public enum ShadowCastingMode { Off, On }
+    public enum LightProbeUsage { Off = 0, BlendProbes = 1 }
+    public enum ReflectionProbeUsage { Off, BlendProbes }
 }
 
 namespace UnityEngine
@@ -43,16 +43,13 @@ namespace UnityEngine
         public void SetFloat(string name, float v) => props[name] = v;
         public float GetFloat(string name) => Get(name, 0f);
         public void SetInt(string name, int v) => props[name] = (float)v;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color c) => props[name] = c;
         public Color GetColor(string name) => Get(name, Color.white);
         public void SetTexture(string name, Texture t) => props[name] = t;
-        public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetTextureScale(string name, Vector2 s) { var st = Get(name + "#ST", new Vector4(1, 1, 0, 0)); props[name + "#ST"] = new Vector4(s.x, s.y, st.z, st.w); }
         public Vector2 GetTextureScale(string name) { var st = Get(name + "#ST", new Vector4(1, 1, 0, 0)); return new Vector2(st.x, st.y); }
         public void SetTextureOffset(string name, Vector2 o) { var st = Get(name + "#ST", new Vector4(1, 1, 0, 0)); props[name + "#ST"] = new Vector4(st.x, st.y, o.x, o.y); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
     }
 
     public class Mesh : Object
@@ -74,7 +71,6 @@ namespace UnityEngine
     public class Font : Object { }
     public class TextAsset : Object
     {
-        public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; internal set; } = "";
     }
@@ -96,8 +92,10 @@ namespace UnityEngine
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage = ReflectionProbeUsage.BlendProbes;
-        public int lightmapIndex = -1, realtimeLightmapIndex = -1, sortingOrder, sortingLayerID;
-        public Vector4 lightmapScaleOffset = new Vector4(1, 1, 0, 0), realtimeLightmapScaleOffset = new Vector4(1, 1, 0, 0);
+        public int sortingOrder, sortingLayerID;
+        // Lightmaps are baked into the scene, not into the object: a clone comes out without them.
+        [NonSerialized] public int lightmapIndex = -1, realtimeLightmapIndex = -1;
+        [NonSerialized] public Vector4 lightmapScaleOffset = new Vector4(1, 1, 0, 0), realtimeLightmapScaleOffset = new Vector4(1, 1, 0, 0);
         public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
 
         public Material[] sharedMaterials { get => (Material[])mats.Clone(); set => mats = (Material[])(value ?? new Material[0]).Clone(); }
@@ -128,7 +126,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
-        public Color color = Color.white;
         internal override Bounds localBounds => sprite ? sprite.bounds : new Bounds(Vector3.zero, Vector3.zero);
     }
 
@@ -148,7 +145,7 @@ namespace UnityEngine
         public float characterSize = 1;
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Nothing = 4 }
     public class Camera : Behaviour
     {
         public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000;
@@ -233,8 +230,6 @@ namespace UnityEngine
         public float lookAtWeight { get; private set; }
         public void SetBool(string name, bool v) => parameters[name] = v;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float v) => parameters[name] = v;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void SetTrigger(string name) => parameters[name] = true;
         public void SetLookAtPosition(Vector3 p) => lookAtPosition = p;
         public void SetLookAtWeight(float w) => lookAtWeight = w;
@@ -262,6 +257,5 @@ namespace UnityEngine
             playing = animation; until = Time.time + c.length;
             return true;
         }
-        public bool isPlaying => playing != null && Time.time < until;
     }
 }

@@ -377,7 +377,6 @@ namespace UnityEngine
             pendingLoad = (index, op);
             return op;
         }
-        internal static int SceneIndex(string name) { foreach (var kv in scenes) if (kv.Value.name == name) return kv.Key; return -1; }
         internal static void LoadNow(int index)
         {
             if (!scenes.TryGetValue(index, out var s)) { Debug.LogError("No scene registered at build index " + index); return; }
@@ -386,7 +385,8 @@ namespace UnityEngine
             activeScene = index;
             Time.LevelLoaded();
             Console.WriteLine("[EngineHost] Loading scene " + index + " '" + s.name + "'");
-            foreach (var go in Build(s.build)) Sync(go);
+            // Scene objects wake in the order they were built.
+            foreach (var go in Build(s.build)) foreach (var c in go.comps.ToArray()) Sync(c);
         }
 
         // ---- coroutines ----
@@ -519,8 +519,6 @@ namespace UnityEngine.SceneManagement
             name = Engine.scenes.TryGetValue(Engine.activeScene, out var s) ? s.name : ""
         };
         public static void LoadScene(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
-        public static void LoadScene(string sceneName) => Engine.RequestLoad(Engine.SceneIndex(sceneName));
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Engine.RequestLoad(sceneBuildIndex);
-        public static AsyncOperation LoadSceneAsync(string sceneName) => Engine.RequestLoad(Engine.SceneIndex(sceneName));
     }
 }

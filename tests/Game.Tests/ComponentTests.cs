@@ -77,6 +77,8 @@ public class ComponentTests
         Assert.True(text.text.Length > 0 && "Where am I?".StartsWith(text.text) && text.text != "Where am I?");
         Assert.True(Controller.isAvatarLocked());
         Assert.Equal("Skip", InteractiveObject.getCio().getLeftHint());
+        Kit.Type("click next", "frames 2");
+        Assert.Equal("Brian\nLocksmith", Find<TextMesh>("player-info").text);
         EngineHost.RunSeconds(3);
         Assert.Equal("Where am I?", text.text);
         Roll(-20, 0.5f);
@@ -147,6 +149,8 @@ public class ComponentTests
         Kit.Open(Scenes.GAMESELECTION);
         var fader = Find<Renderer>("fader");
         Logic("fadeout 0.5 {store _black 1}");
+        Kit.Type("click next", "frames 2");
+        Assert.Equal("Brian\nLocksmith", Find<TextMesh>("player-info").text);
         EngineHost.RunSeconds(0.6f);
         Assert.Equal("1", GameState.retr("_black"));
         Assert.True(fader.enabled && fader.material.color.a > 0.9f);
@@ -178,6 +182,8 @@ public class ComponentTests
         Logic("music play theme true");
         Assert.True(ac.isPlaying && ac.loop);
         Assert.Equal("theme", ac.clip.name);
+        Logic("music play other");
+        Assert.True(ac.loop);
         Logic("music volume 0.5");
         Logic("music volume:slide 0 0.1 {store _slid 1}");
         Assert.Equal(0.5f, ac.volume);
@@ -193,7 +199,7 @@ public class ComponentTests
         Assert.True(ac.isPlaying && ac.time < 0.1f);
         EngineHost.Frame();
         Assert.InRange(ac.time - Time.timeSinceLevelLoad, -0.1f, 0.1f);
-        Assert.Contains("sfx plays once door volume 0.5", Printed(() => Logic("audiosfx 0.5 door")));
+        Assert.Contains("sfx plays once door volume 0.3", Printed(() => Logic("audiosfx 0.5 door")));
     });
 
     [Fact]
@@ -276,6 +282,8 @@ public class ComponentTests
         Logic("{store __SOUND_BGMUSIC 1;parameter:apply __SOUND_BGMUSIC}");
         Assert.True(Find<AudioSource>("music").isPlaying);
         Assert.Equal(BOOL3.YES, GameSettings.getProperty("__SOUND_BGMUSIC"));
+        EngineHost.Run(() => GameParameter.SOUND_MENU_SFX_LOUD.switchValue());
+        Assert.Contains("sfx plays once door volume 0.12", Printed(() => Logic("audiosfx door")));
     });
 
     [Fact]
@@ -318,7 +326,7 @@ public class ComponentTests
         EngineHost.Run(() =>
         {
             var door = Inactive("door", null);
-            Inactive("door-light", door.transform).AddComponent<Projector>();
+            Inactive("door-light", door.transform).AddComponent<Projector>().enabled = false;
             Inactive("door-io", door.transform).AddComponent<InteractionManagerBridge>().vruiLayer = VRUI_LAYER.GAME_LOW;
             door.AddComponent<CardboardAudioSource>();
             var md = door.AddComponent<MovableDoor>();
@@ -338,6 +346,7 @@ public class ComponentTests
             foreach (var go in new[] { door, lift, panel }) go.SetActive(true);
         });
         EngineHost.Frame();
+        Assert.False(DialogControl.hasDialog());
         Assert.Contains("door plays once door-open", Printed(() => Logic("object door mesg triggerdoor")));
         EngineHost.RunSeconds(1.3f);
         Assert.Equal(1.15f, GameObject.Find("door").transform.localPosition.x, 3);
@@ -460,9 +469,8 @@ public class ComponentTests
             rms.materials = Ms("a");
             rms.tone = new TITSRandomTone();
             var b = Dressed("b");
-            var set = b.AddComponent<MaterialSet>();
-            set.materials = Ms("b");
-            b.AddComponent<RandomizedMaterialSetSwitcher>().materials = new[] { set };
+            var sets = new[] { "b", "d" }.Select(n => { var set = b.AddComponent<MaterialSet>(); set.materials = Ms(n); return set; }).ToArray();
+            b.AddComponent<RandomizedMaterialSetSwitcher>().materials = sets;
             var c = Dressed("c");
             var ts = ScriptableObject.CreateInstance<TITSMaterialSet>();
             ts.materials = Ms("c");
@@ -474,15 +482,29 @@ public class ComponentTests
         EngineHost.Frame();
         Logic("transform.sendmesg wall setmaterial 2");
         Assert.Equal("w2", rs[0].sharedMaterials[1].name);
+        string bound = Printed(() => Logic("transform.sendmesg wall setmaterial 3"));
+        Assert.Contains("3 is out of bound", bound);
+        Assert.DoesNotContain("Exception", bound);
+        Assert.Equal("w2", rs[0].sharedMaterials[1].name);
+        EngineHost.Run(() =>
+        {
+            Assert.Null(rs[2].GetComponent<RandomizedMaterialSetSwitcher>().set(0, 0, 3));
+            Assert.Null(rs[3].GetComponent<RandomizedTITSMaterialSetSwitcher>().set(0, 1, 0));
+        });
         Logic("transform.sendmesg wall restorematerial");
         Assert.StartsWith("moss", rs[0].sharedMaterials[1].name);
         string Dress(int seed)
         {
             Logic("{random.seed " + seed + ";random-pass}");
-            return string.Join(" ", rs.Skip(1).Select(r => r.sharedMaterials[0].name));
+            return string.Join(" ", rs.Skip(1).Select(r => r.sharedMaterials[0].name.Replace(" (Instance)", "")));
         }
+        string Slots() => string.Join(" ", rs[2].sharedMaterials.Select(m => m.name.Replace(" (Instance)", "")));
         string first = Dress(3);
         Assert.Matches("^a[012] b[012] c[012]$", first);
+        Assert.Matches("^b[012] d[012]$", Slots());
+        // the set switcher puts back every slot the pass replaced
+        Logic("transform.sendmesg b restorematerial");
+        Assert.Equal("stone moss", Slots());
         Dress(11);
         Assert.Equal(first, Dress(3));
     });

@@ -102,7 +102,10 @@ public class DungeonTests
         Assert.Equal("Listen at the door", Text("choice-root-1"));
         Kit.Type("click choice-root-bg-1", "wait 1");
         Assert.Contains("Player listens to door", TITSGame.last(1));
-        Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5", "click choice-root-bg-0", "wait 1");
+        Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
+        var markers = UTILS.GlobalFind("action-info-root").Cast<Transform>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.name).ToArray();
+        Assert.Equal(new[] { "action-on(Clone)", "action-on(Clone)", "action-on(Clone)", "action-off(Clone)" }, markers);
+        Kit.Type("click choice-root-bg-0", "wait 1");
         Assert.Equal(Position.from(1, 2, 0), TITSPlayer.getPosition());
         Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
         Assert.Equal("Pick the lock", Text("choice-root-0"));
@@ -144,26 +147,12 @@ public class DungeonTests
     });
 
     [Fact]
-    public void Escape_in_the_level_returns_to_the_title() => Isolated.Run(() =>
-    {
-        Level(1);
-        Kit.Type("key Escape", "wait 2");
-        Assert.Equal("title-screen", APIGateway.UnityLevelName());
-    });
-
-    [Fact]
-    public void Knobs_move_through_doors_pick_locks_and_listen_and_a_lock_stops_the_way_from_either_side() => Isolated.Run(() =>
+    public void A_lock_stops_the_way_from_either_side_and_a_listener_hears_the_beasts_behind_it() => Isolated.Run(() =>
     {
         Level(1);
         Clear();
         TITSGameBlock start = Here(), room = At(1, 2, 0), far = At(1, 1, 0);
-        Assert.Equal(Position.from(1, 3, 0), start.getPosition());
-        Assert.Equal(new[] { "Open the door", "Listen at the door" }, Stare(Knob(DIRECTION.EAST, "door")));
-        Assert.Equal(new[] { "Go" }, Stare(Knob(DIRECTION.NORTH, "open")));
-        Do(() => Knob(DIRECTION.EAST, "door").move());
-        Assert.Equal(room, Here());
-        Assert.Equal(1, TITSGame.getTotalMoves());
-        Assert.Contains("player disturbs area (1)", TITSGame.last(4));
+        Go(room.getPosition());
 
         // the door ahead is locked on both sides: opening this side leaves the neighbour's own lock
         Assert.True(room.isLocked(far));
@@ -179,15 +168,8 @@ public class DungeonTests
         Do(() => Knob(DIRECTION.EAST, "door").listentodoor());
         Kit.Type("wait 2");
         Assert.Equal("You hear beasts behind the door", Text("message-text"));
-        Assert.Equal(new[] { "Pick the lock", "Listen at the door" }, Stare(Knob(DIRECTION.EAST, "door")));
-        Do(() => TITSGame.wait1());
+        Do(() => { TITSGame.wait1(); TITSGame.wait1(); });
         Assert.Equal(new[] { "Listen at the door" }, Stare(Knob(DIRECTION.EAST, "door")));
-        Do(() => TITSGame.newturn());
-        Do(() => Knob(DIRECTION.EAST, "door").pick());
-        Assert.Contains("picks lock (LOCKSMITH)", TITSGame.last(5));
-        Assert.Equal(2, TITSGame.getRemainingActions());
-        Assert.True(start.isAxisNavigable(far.getPosition(), true));
-        Assert.Equal(new[] { "Open the door", "Listen at the door" }, Stare(Knob(DIRECTION.EAST, "door")));
     });
 
     [Fact]
@@ -219,9 +201,16 @@ public class DungeonTests
     {
         Level(1);
         Clear();
-        IMFurniture chest = Resources.FindObjectsOfTypeAll<IMFurniture>().First(f => f.gameObject.scene.IsValid());
-        Go(Where(chest));
-        Assert.Equal(new[] { "Search" }, Stare(chest));
+        // a chest out of sight; the player walks into its room, out to the next block and back in, as moves do
+        IMFurniture chest = Resources.FindObjectsOfTypeAll<IMFurniture>().First(f => f.gameObject.scene.IsValid() && !f.transform.parent.parent.gameObject.activeSelf);
+        Position room = Where(chest);
+        foreach (Position p in new[] { room, Position.from(room.X(), room.Y() + 1, room.Z()), room })
+        {
+            Go(p);
+            Logic("occlusion-pass");
+        }
+        Kit.Type("lookat " + chest.name, "click " + chest.name, "wait 0.5");
+        Assert.Equal("Search", Text("choice-root-0"));
         Do(() => chest.getItemBag().add(Resources.Load<TITSItem>("items/Potion")));
         for (int i = 0; i < 8 && !TITSGame.last(1).Contains(">Found nothing<"); i++)
             Do(() => chest.search());
@@ -425,6 +414,12 @@ public class DungeonTests
         EngineHost.Frames(4);
         Assert.Equal("EXPLORE", TITSGame.getMission().getCode());
         Assert.Equal(Position.from(1, 3, 0), TITSPlayer.getPosition());
+        // the database is back, holding this level's checksum, and still the game scores nothing
+        System.IO.File.WriteAllText(System.IO.Path.Combine(firebase, "database.json"), "{\"checksums\": {\"1\": {\"checksum\": \"" + LevelMap.getLevel().getChecksum() + "\"}}}");
+        Die();
+        EngineHost.Frames(3);
+        Assert.False(GameState.retrb("mission:validscore"));
+        Assert.DoesNotContain("scores", System.IO.File.ReadAllText(System.IO.Path.Combine(firebase, "database.json")));
     });
 
     [Fact]

@@ -265,7 +265,7 @@ public class GazeTests
         Kit.Type("wait 0.5");
         Assert.False(N("Inventory").activeSelf);
 
-        Logic("inventory show manual");
+        Assert.DoesNotContain("No langage entry", Printed(() => Logic("inventory show manual")));
         Kit.Type("wait 0.5", "lookat item-sprite", "frames 6");
         Assert.Equal("item-sprite", Cio());
         Assert.Equal(InteractiveObject.EVENT_ACCEPT.NONE, InteractiveObject.getCio().getActiveEvent());

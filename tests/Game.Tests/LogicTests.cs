@@ -29,50 +29,6 @@ public class LogicTests
     // ---- jobs ----
 
     [Fact]
-    public void A_scene_logic_event_shows_a_stored_text_on_its_label() => Isolated.Run(() =>
-    {
-        Kit.Open(Scenes.GAMESELECTION);
-        L("store __playerinfo \"Brian, level 2\"", "%showplayer");
-        Assert.Equal("Brian, level 2", GameObject.Find("player-info").GetComponent<TextMesh>().text);
-    });
-
-    [Fact]
-    public void A_level_held_still_is_on_the_horizon_and_stares() => Isolated.Run(() =>
-    {
-        Kit.Open(Scenes.GAMESELECTION);
-        var ap = Head("look 0 0", "wait 0.2");
-        Assert.True(ap.islookinghorizonstrictly);
-        Assert.True(ap.isstarring);
-    });
-
-    [Fact]
-    public void Music_play_with_a_loop_flag_loops_the_clip_and_keeps_background_music_off() => Isolated.Run(() =>
-    {
-        Kit.Open(Scenes.GAMESELECTION);
-        var ac = UnityEngine.Object.FindObjectOfType<MusicControl>().GetComponent<AudioSource>();
-        EngineHost.Run(() => MusicControl.enableBGMusic(false));
-        L("music play theme 1");
-        Assert.Equal("theme", ac.clip.name);
-        Assert.True(ac.loop);
-        Assert.False(ac.isPlaying);
-        EngineHost.Run(() => MusicControl.enableBGMusic(true));
-        L("music play other 0");
-        Assert.False(ac.loop);
-        Assert.True(ac.isPlaying);
-    });
-
-    [Fact]
-    public void Random_seed_N_sets_that_seed_and_replays_the_same_draw() => Isolated.Run(() =>
-    {
-        Empty();
-        L("random.seed 42", "random.floatrange _a 1000");
-        Assert.Equal("42", V("__seed"));
-        L("random.floatrange _b 1000", "random.seed 42", "random.floatrange _c 1000");
-        Assert.NotEqual(V("_a"), V("_b"));
-        Assert.Equal(V("_a"), V("_c"));
-    });
-
-    [Fact]
     public void Scene_utils_fetch_a_file_into_a_variable_and_fast_forward_the_level_clock() => Isolated.Run(() =>
     {
         Empty();

@@ -76,15 +76,16 @@ public class OnlineTests
         Online();
         Write("database.json", "{\"nicknames\": {\"bob\": {\"uid\": \"someone\"}}}");
         StartGame();
-        Kit.Type("click register");
-        Assert.Equal("Mail is mandatory", Shown("error"));
-        Kit.Type("type register-mail bob@example.com", "click register");
-        Assert.Equal("Password is mandatory", Shown("error"));
-        Kit.Type("type register-password secret1", "click register");
-        Assert.Equal("Nickname is mandatory", Shown("error"));
+        Assert.False(GameObject.Find("register").GetComponent<Button>().interactable);
         Kit.Type("type register-nickname Bob", "click check-nickname", "wait 1");
         Assert.Equal("Nickname already taken", Shown("error"));
         Assert.False(GameObject.Find("register").GetComponent<Button>().interactable);
+        Kit.Type("type register-nickname Robert", "click check-nickname", "wait 1", "click register");
+        Assert.Equal("Mail is mandatory", Shown("error"));
+        Kit.Type("type register-mail bob@example.com", "click register");
+        Assert.Equal("Password is mandatory", Shown("error"));
+        Kit.Type("type register-password secret1", "type register-nickname", "click register");
+        Assert.Equal("Nickname is mandatory", Shown("error"));
         Kit.Type("click offline", "wait 2");
         Assert.Equal("title-screen", APIGateway.UnityLevelName());
         Assert.False(FGateway.FirebaseManager.isOnline());
@@ -171,6 +172,24 @@ public class OnlineTests
             Kit.Type("look 0 0", "wait 1", "lookat next", "wait 3");
             Assert.Equal(2, GameState.retrn("#seed"));
             Assert.StartsWith("2 / 20", GameObject.Find("level-info").GetComponent<TextMesh>().text);
+            Kit.Type("look 0 0", "wait 1", "lookat ok", "wait 3");
+            Assert.Equal("dungeon", APIGateway.UnityLevelName());
+        }, device);
+        Isolated.Run(() =>
+        {
+            // level 1's data swapped for level 2's: the checksum written for it is refused
+            var db = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Data("database.json")));
+            db["levels"]["1"]["data"] = db["levels"]["2"]["data"].GetValue<string>();
+            File.WriteAllText(Data("database.json"), db.ToJsonString());
+            string log = "";
+            Application.logMessageReceived += (m, s, t) => log += m + "\n";
+            Program.Boot();
+            GameState.store("#seed", 1);
+            EngineHost.RunSeconds(17.5f);
+            PlayLevelOne(false);
+            Assert.Contains("hash mismatch", log);
+            Assert.False(GameState.retrb("mission:validscore"));
+            Assert.Contains("\"score\": 115", File.ReadAllText(Data("database.json")));
         }, device);
         Directory.Delete(device, true);
     }

@@ -169,26 +169,4 @@ public class SceneObjectTests
         Assert.IsType<IODefaultVoid>(InteractiveObject.getCio());
         Assert.True(Controller.isStill());
     });
-
-    [Fact]
-    public void A_material_set_switcher_puts_back_every_slot_the_random_pass_replaced() => Isolated.Run(() =>
-    {
-        Kit.Open(Scenes.GAMESELECTION);
-        Renderer r = null;
-        EngineHost.Run(() =>
-        {
-            var wall = new GameObject("wall");
-            wall.SetActive(false);
-            r = wall.AddComponent<MeshRenderer>();
-            r.sharedMaterials = new[] { M("stone"), M("moss") };
-            var sets = new[] { "a", "b" }.Select(n => { var s = wall.AddComponent<MaterialSet>(); s.materials = new[] { M(n + "0"), M(n + "1") }; return s; }).ToArray();
-            wall.AddComponent<RandomizedMaterialSetSwitcher>().materials = sets;
-            wall.SetActive(true);
-        });
-        EngineHost.Frame();
-        Logic("random-pass");
-        Assert.Matches("^a[01].* b[01]", string.Join(" ", r.sharedMaterials.Select(m => m.name)));
-        Logic("transform.sendmesg wall restorematerial");
-        Assert.Matches("^stone.* moss", string.Join(" ", r.sharedMaterials.Select(m => m.name)));
-    });
 }

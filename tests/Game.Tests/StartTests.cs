@@ -15,5 +15,7 @@ public class StartTests
         Program.Command("lookat ok");
         EngineHost.RunSeconds(3);
         Assert.Equal("dungeon", APIGateway.UnityLevelName());
+        // offline, the level is drawn afresh, not the one the selection showed
+        Assert.Equal(0, GameState.retrn("#seed"));
     });
 }
