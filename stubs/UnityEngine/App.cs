@@ -6,8 +6,8 @@ using System.Globalization;
 namespace UnityEngine
 {
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, LinuxPlayer = 13, Android = 11 }
+    public enum ThreadPriority { BelowNormal = 1 }
     public enum SystemLanguage
     {
         Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
@@ -41,10 +41,6 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => Console.WriteLine("[Application] OpenURL " + url);
         public static void Quit() { quit = true; Console.WriteLine("[Application] Quit"); }
-        public static void LoadLevel(int index) => SceneManagement.SceneManager.LoadScene(index);
-        public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
-        public static AsyncOperation LoadLevelAsync(int index) => SceneManagement.SceneManager.LoadSceneAsync(index);
-        public static AsyncOperation LoadLevelAsync(string name) => SceneManagement.SceneManager.LoadSceneAsync(name);
 
         /// <summary>Like Unity's, this event is raised for logs made on the main (loop) thread only.</summary>
         internal static void Raise(string condition, string stackTrace, LogType type)

@@ -18,8 +18,8 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1, pitch = 1, spatialBlend;
-        public bool loop, mute;
+        public float volume = 1, pitch = 1;
+        public bool loop;
         float start, pausedAt = -1;
         bool playing;
 
@@ -47,7 +47,6 @@ namespace UnityEngine
             Print(this, loop ? "plays (loop)" : "plays", clip, volume);
         }
         public void Pause() { if (playing && pausedAt < 0) { pausedAt = Time.time; Print(this, "pauses", clip, volume); } }
-        public void Stop() { if (playing) Print(this, "stops", clip, volume); playing = false; pausedAt = -1; }
         /// <summary>A one-shot does not touch the source's own clip or state.</summary>
         public void PlayOneShot(AudioClip c, float volumeScale = 1) => Print(this, "plays once", c, volume * volumeScale);
     }
@@ -61,7 +60,6 @@ namespace UnityEngine
         public bool isDone => true;
         public string error => LocalPath != null && File.Exists(LocalPath) ? null : "Cannot read " + url;
         public override bool keepWaiting => !isDone;
-        public string text => error == null ? File.ReadAllText(LocalPath) : "";
         public AudioClip GetAudioClip(bool threeD) => new AudioClip
         {
             name = Path.GetFileNameWithoutExtension(LocalPath ?? url),

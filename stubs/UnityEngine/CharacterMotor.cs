@@ -17,7 +17,6 @@ public class CharacterMotor : MonoBehaviour
     [Serializable]
     public class CharacterMotorMovingPlatform
     {
-        public bool enabled = true;
         [NonSerialized] public Vector3 platformVelocity;
     }
 

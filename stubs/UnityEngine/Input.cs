@@ -15,8 +15,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         /// <summary>True during the frame after the host pressed the key.</summary>
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 
         /// <summary>Setter not Unity's (the host moves the mouse).</summary>

@@ -135,10 +135,8 @@ namespace UnityEngine
         static void Set(string key, object v) { lock (gate) { Prefs[key] = v; Write(); } }
 
         public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static bool HasKey(string key) { lock (gate) return Prefs.ContainsKey(key); }
         public static void DeleteKey(string key) { lock (gate) if (Prefs.Remove(key)) Write(); }

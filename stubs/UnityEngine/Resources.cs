@@ -70,7 +70,6 @@ namespace UnityEngine
                 .Select(f => Path.GetRelativePath(Root, Path.ChangeExtension(f, null)).Replace('\\', '/')).Distinct()
                 .Select(p => Load(p, systemTypeInstance)).Where(o => o).ToArray();
         }
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
 
         /// <summary>Scene objects of the type, active or not (assets are not included).</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object

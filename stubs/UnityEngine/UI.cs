@@ -65,7 +65,6 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
         public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
         void OnEnable() { if (current == null) current = this; }
         void OnDisable() { if (current == this) current = null; }
     }
@@ -84,10 +83,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        /// <summary>A failed assertion logs, as Unity's do by default.</summary>
-        public static void IsTrue(bool condition, string message = null)
-        {
-            if (!condition) Debug.LogError("Assertion failed. " + (message ?? "Value was False"));
-        }
     }
 }
