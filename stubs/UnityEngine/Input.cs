@@ -25,7 +25,7 @@ namespace UnityEngine
         /// <summary>Not Unity's: the host sets an axis; it keeps its value until set again.</summary>
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;
         /// <summary>Not Unity's: the host presses (down = true) or releases a key or mouse button
-        /// (KeyCode.Mouse0 + n); GetKeyDown/Up see the change during the next frame.</summary>
+        /// (KeyCode.Mouse0 + n); GetKeyDown sees the change during the next frame.</summary>
         public static void SetKey(KeyCode key, bool isDown)
         {
             if (isDown && held.Add(key)) down.Add(key);

@@ -56,7 +56,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> comps = new List<Component>();
         internal Transform tr;
-        internal bool active = true, ddol, asset;
+        internal bool active = true, asset;
         string _tag = "Untagged";
         public int layer;
 

@@ -239,22 +239,16 @@ namespace UnityEngine
         public void SetIKRotationWeight(AvatarIKGoal g, float w) => Goal(g).rw = w;
     }
 
-    public class AnimationClip : Object
-    {
-        public float length;
-    }
-    /// <summary>Legacy animation player: a clip plays for its length of game time.</summary>
+    public class AnimationClip : Object { }
+    /// <summary>Legacy animation player: it holds its clips and plays one it has (no pose is kept).</summary>
     public class Animation : Behaviour
     {
         readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
-        string playing;
-        float until;
         public bool playAutomatically = true;
         public void AddClip(AnimationClip clip, string newName) { if (clip) clips[newName] = clip; else Debug.LogError("AddClip: the clip for " + newName + " is null"); }
         public bool Play(string animation)
         {
-            if (!clips.TryGetValue(animation, out var c)) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return false; }
-            playing = animation; until = Time.time + c.length;
+            if (!clips.ContainsKey(animation)) { Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!"); return false; }
             return true;
         }
     }

@@ -380,7 +380,7 @@ namespace UnityEngine
         internal static void LoadNow(int index)
         {
             if (!scenes.TryGetValue(index, out var s)) { Debug.LogError("No scene registered at build index " + index); return; }
-            foreach (var go in objects.ToArray()) if (go.tr.parent == null && !go.ddol) DestroyNow(go);
+            foreach (var go in objects.ToArray()) if (go.tr.parent == null) DestroyNow(go);
             pendingDestroy.RemoveAll(p => !p.obj);
             activeScene = index;
             Time.LevelLoaded();
@@ -509,7 +509,7 @@ namespace UnityEngine.SceneManagement
     }
 
     /// <summary>Scenes by build index, built by the host's registered builders; loading replaces
-    /// every object but the DontDestroyOnLoad ones at the end of the frame.</summary>
+    /// every object at the end of the frame.</summary>
     public static class SceneManager
     {
         public static Scene GetActiveScene() => new Scene
