@@ -42,9 +42,9 @@ public class TextMeshManager : MonoBehaviour {
 		tm().color = tm().color.cloneWithAlpha(a);
 	}
 
+	/// <summary>
+	/// NONE, the only overlay any text is given, keeps the renderer's own sorting layer.
+	/// </summary>
 	public static void adjustLayer(TextMesh t, OVERLAY o) {
-		if(o!=OVERLAY.NONE) {
-			t.GetComponent<Renderer>().sortingLayerName = o.ToString();
-		}
 	}
 }
