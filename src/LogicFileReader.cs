@@ -80,8 +80,8 @@ public class LogicFileReader {
             return;
         }
         List<LogicItem> list = null;
-        // readTextAsset writes a marker plus the next line number for each blank line, so each
-        // chunk starts with that number and holds one block.
+        // readTextAsset starts with line 1's number and writes a marker plus the next line number
+        // for each blank line, so each chunk starts with that number and holds one block.
         string[] chunks = readTextAsset(ta).Split(SPLIT_MARKER, StringSplitOptions.None);
         string eventId = null;
         foreach (string chunk in chunks) {
@@ -94,10 +94,11 @@ public class LogicFileReader {
             int lineNumber = -1;
             string[] lines = cleaned.Split(SPLIT_CRLF, StringSplitOptions.None);
             foreach (string line in lines) {
-                // The first line of a chunk is its line number, not content; the first chunk has
-                // no marker, so its first line is parsed as a number too.
+                // The first line of a chunk is its line number, not content. A chunk follows a
+                // blank line, so it ends the event even when folding took the last line break.
                 if (lineNumber < 0) {
                     lineNumber = UTILS.atoi(line);
+                    eventId = null;
                 } else if (line.StartsWith("%") && eventId == null) {
                     eventId = line;
                 } else if (line.Trim().Length <= 0) {
@@ -121,7 +122,7 @@ public class LogicFileReader {
 
     protected static string readTextAsset(TextAsset ta) {
         StringReader stringReader = new StringReader(ta.text);
-        StringBuilder stringBuilder = new StringBuilder();
+        StringBuilder stringBuilder = new StringBuilder("1\r\n");
         string line = null;
         int lineNumber = 0;
         while ((line = stringReader.ReadLine()) != null) {

@@ -161,7 +161,7 @@ public class LogicTests
     public void A_logic_file_folds_multi_line_events_and_the_level_file_comes_before_common() => Isolated.Run(() =>
     {
         string file = Path.Combine(AppContext.BaseDirectory, "Resources", "logic_logic-test.txt");
-        File.WriteAllText(file, "\n%system:startup\nstore _lvl 1\n\n%fold\n# note\ndo {\ninc _y;\ninc _y\n}\n// note\ninc _y\n\nstray 1\n");
+        File.WriteAllText(file, "%system:startup\nstore _lvl 1\n\n%fold\n# note\ndo {\ninc _y;\ninc _y\n}\n// note\ninc _y;\n\n%next\ninc _z\n\nstray 1\n");
         try
         {
             Empty("logic-test");
@@ -169,9 +169,10 @@ public class LogicTests
         }
         finally { File.Delete(file); }
         LogicItem[] startup = LogicItem.at("%system:startup");
-        Assert.Equal("logic_logic-test:2:store _lvl 1", startup[0].getSrc());
+        Assert.Equal("logic_logic-test:1:store _lvl 1", startup[0].getSrc());
         Assert.True(startup.Length > 1 && startup.Skip(1).All(i => i.getSrc().StartsWith("logic_common:")));
         Assert.Equal(2, LogicItem.at("%fold").Length);
+        Assert.Equal("logic_logic-test:13:inc _z", Assert.Single(LogicItem.at("%next")).getSrc());
         EngineHost.Run(() => LogicItem.process("%fold"));
         Assert.Equal("3", V("_y"));
         Assert.DoesNotContain(LogicFileReader.getKeys(), k => k.Contains("stray"));
