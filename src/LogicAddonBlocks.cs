@@ -223,6 +223,7 @@ public class LogicAddonBlocks : ILogicAddon {
             source.error ("block is null: " + v2);
             Debug.Log(UTILS.ArrayToString(vars));
           }
+          if (b1go == null || b2go == null) return;
           var b1 = b1go.GetComponent<TITSBlock> ();
           var b2 = b2go.GetComponent<TITSBlock> ();
           if (b1 == null) LogicItem.Error ("block is not a block: " + v1);

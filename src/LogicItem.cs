@@ -292,8 +292,8 @@ public class LogicItem {
 				def(() => {
 						// The stored index is wrapped back into the variable, so each run picks
 						// blocks[n % count]. Example: 3 blocks and a stored 4 run blocks[1] and
-						// store 1. A negative value gives a negative index.
-						int i=GameState.retrn(vars[1])%(vars.Length-2);
+						// store 1. A negative value wraps from the end: -1 runs blocks[2].
+						int i=(GameState.retrn(vars[1])%(vars.Length-2)+(vars.Length-2))%(vars.Length-2);
 						GameState.store(vars[1],i);
 						process(blocks[i]);
 					});
@@ -1195,7 +1195,7 @@ public class LogicItem {
 		/* remove mustaches */
 		if (str.StartsWith ("{")) {
 			if (!str.EndsWith ("}")) {
-				this.error ("block not closed or missing ; near " + str.Substring (str.LastIndexOf ("^")));
+				this.error ("block not closed or missing ; near " + str.Substring (Math.Max (0, str.LastIndexOf ("^"))));
 			}
 			// Takes off the outer braces and turns this level's '^' and '¤' back into spaces and
 			// ';'. Deeper levels are protected again below, before the split on ';'.
@@ -1281,17 +1281,22 @@ public class LogicItem {
 	}
 
 	public static void Warning(string mesg) {
-		if (LogicItem.__current_block == null)
+		if (LogicItem.__current_block == null) {
 			Debug.LogWarning("please use local function");
-		// When no block is running, bl is null and the format call below dereferences it.
+			Debug.LogWarning(mesg);
+			return;
+		}
 		LogicItem bl = __current_block;
 		Debug.LogWarningFormat(bl.source, "{0}:{1}:{2}:{3}\n{4}",
 				bl.__src_file, bl.__src_iline, bl.__id, mesg, bl.__src_line);
 	}
 
 	public static void Error(string mesg) {
-		if (LogicItem.__current_block == null)
+		if (LogicItem.__current_block == null) {
 			Debug.LogWarning("please use local function");
+			Debug.LogError(mesg);
+			return;
+		}
 		LogicItem bl = __current_block;
 		Debug.LogErrorFormat(bl.source, "{0}:{1}:{2}:{3}\n{4}",
 				bl.__src_file, bl.__src_iline, bl.__id, mesg, bl.__src_line);

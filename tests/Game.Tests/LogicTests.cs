@@ -80,7 +80,8 @@ public class LogicTests
           "for 3 _i {cat _cat (_i) -}",
           "store _p _q", "store _q target", "expand _p",
           "add _n 2.5", "dec _d",
-          "store _who bob", "subscope _who {store _who x;store _sub (_who)}");
+          "store _who bob", "subscope _who {store _who x;store _sub (_who)}",
+          "dec _k", "switch _k {store _sw2 a} {store _sw2 b} {store _sw2 c}");
         Assert.Equal("then", V("_if"));
         Assert.Equal("else", V("_if2"));
         Assert.Null(V("_ifnot"));
@@ -93,6 +94,8 @@ public class LogicTests
         Assert.Equal(2.5f, GameState.retrf("_n"));
         Assert.Equal("-1", V("_d"));
         Assert.Equal("bob", V("_sub"));
+        Assert.Equal("c", V("_sw2"));
+        Assert.Equal("2", V("_k"));
     });
 
     [Fact]
