@@ -232,7 +232,7 @@ public class DialogControl : InteractiveObject
     }
 
     // dialogueControl must succeed as well; if it fails while no dialog is active, the warning
-    // below dereferences a null dialog.
+    // below names no dialog.
     if (dialog == null && dialogueControl(_this))
     {
       DialogControl._waslocked = Controller.isAvatarLocked();
@@ -243,7 +243,7 @@ public class DialogControl : InteractiveObject
     }
     else
     {
-      UnityEngine.Debug.LogWarningFormat("Dialog concurrency with {1}. cannot send {0}", d.getSource(), dialog.getSource());
+      UnityEngine.Debug.LogWarningFormat("Dialog concurrency with {1}. cannot send {0}", d.getSource(), dialog == null ? null : dialog.getSource());
       return false;
     }
   }

@@ -252,9 +252,8 @@ public class DialogReader
                   }
                   else
                   {
-                    // float.Parse uses the current culture, so the decimal separator depends on
-                    // the device locale.
-                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2]), p[3].Replace(@"\n", "\n"))));
+                    // The duration is read with a dot, whatever the device locale.
+                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture), p[3].Replace(@"\n", "\n"))));
                   }
 
                   if (sg != null)
@@ -319,8 +318,8 @@ public class DialogReader
       {
         String name2 = new FileInfo(u).Name;
         Debug.Log("Resources: Adding custom language file: " + name2);
-        // Adds throw on a duplicate file name found in two subfolders.
-        DialogReader.customlangs.Add("data://" + name2, s);
+        // A file name found in two subfolders keeps the file fetched last.
+        DialogReader.customlangs["data://" + name2] = s;
       },
       () =>
       {

@@ -1,4 +1,6 @@
 using static Kit;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -88,6 +90,26 @@ public class ComponentTests
         Roll(20, 0.5f);
         Assert.False(DialogControl.hasDialog() || other.enabled || Controller.isAvatarLocked());
         Assert.Equal("1", GameState.retr("_welcomed"));
+    });
+
+    [Fact]
+    public void A_dialog_file_reads_a_dotted_duration_on_a_comma_decimal_device() => Isolated.Run(() =>
+    {
+        string file = Path.Combine(System.AppContext.BaseDirectory, "Resources", "English_dialog-test.txt");
+        File.WriteAllText(file, "@timed\neden||smile||2.5||Later.\n\n");
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            EngineHost.RegisterScene(0, "dialog-test", () => { });
+            EngineHost.LoadFirstScene();
+            EngineHost.Run(() => DialogReader.INIT(SystemLanguage.English));
+        }
+        finally { File.Delete(file); CultureInfo.CurrentCulture = culture; }
+        var timed = (SentenceText)DialogReader.get("@timed")[0];
+        Assert.Equal(2.5f, timed.duration);
+        Assert.Equal("Later.", timed.str);
+        Assert.NotNull(DialogReader.get("@welcome"));
     });
 
     [Fact]
