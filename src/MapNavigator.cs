@@ -115,9 +115,9 @@ internal static class MapNavigator {
           continue;
         if (!canNavigate (u.indexGet (map.map).getBlock (), dir, nextp.indexGet (map.map).getBlock ()))
           continue;
-        // A dequeued cell at int.MaxValue overflows to int.MinValue here; the check then fails, so
-        // unreachable cells stay at int.MaxValue.
-        if (distances [nextp] > (distances [u] + 1)) {
+        // A dequeued cell at int.MaxValue is unreachable and leaves its neighbours as they are,
+        // so unreachable cells stay at int.MaxValue.
+        if (distances [u] < int.MaxValue && distances [nextp] > (distances [u] + 1)) {
           distances[nextp] = distances[u] + 1;
         }
       }

@@ -58,8 +58,8 @@ public class TITSActionInfo : MonoBehaviour
         // Markers show only while the controller is in the configured layer, checked every frame.
         _root.gameObject.SetActive(Controller.isInLayer(layer));
 
-        // Keeps following the choice root's scale, overriding the divided-by-50 scale build() set.
-        transform.localScale = _parent.localScale;
+        // Keeps following the choice root's scale, at the one fiftieth build() set.
+        transform.localScale = _parent.localScale/50;
         
     }
 

@@ -420,7 +420,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
         if (n_constraint == BLOCK_CONSTRAINT.AUTO)
             n_constraint = (n_peers == null || n_peers.Length == 0) ? BLOCK_CONSTRAINT.ANY : BLOCK_CONSTRAINT.BLOCK;
 
-        else if (n_constraint == BLOCK_CONSTRAINT.ANY && n_peers.Length == 0)
+        else if (n_constraint == BLOCK_CONSTRAINT.ANY && (n_peers == null || n_peers.Length == 0))
             Debug.LogWarning("Constraint set to any with no block constraint");
 
 

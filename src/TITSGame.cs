@@ -117,8 +117,10 @@ public class TITSGame
     public static void newgame(bool canscore, bool newlevel)
     {
         // Instantiate works on a copy of the profile asset, so levelup changes in this game do not
-        // alter the asset.
-        profile = GameObject.Instantiate(APIGateway.UnityLoadScriptableObject<TITSPlayerProfile>(GameState.retr("#player-profile")));
+        // alter the asset; a missing asset leaves profile null for the default below.
+        profile = APIGateway.UnityLoadScriptableObject<TITSPlayerProfile>(GameState.retr("#player-profile"));
+        if (profile != null)
+            profile = GameObject.Instantiate(profile);
 
         if (profile == null)
         {
@@ -260,8 +262,8 @@ public class TITSGame
             missions.Add(new TITSMission_Killall());
         }
 
-        // Each failed pick leaves the list unchanged, so this can loop forever if no mission
-        // passes precheck; the empty test only triggers on an empty list.
+        // Each failed pick is removed from the list, so the loop ends with no mission once every
+        // candidate has failed its precheck.
         while (true)
         {
             if (missions.Count < 1)
@@ -282,6 +284,7 @@ public class TITSGame
             }
 
             Debug.Log("Mission discarded " + mission.getCode());
+            missions.Remove(mission);
             mission = null;
         }
     }

@@ -136,6 +136,9 @@ public class TITSPlayer
 
         //! Spawn player avatar
         GameObject player = GameObject.Find("player-avatar");
+        // The default profile has no prefab, so it plays without an avatar.
+        if (!player && !TITSGame.getPlayerProfile().getPrefab())
+            return;
         if (!player)
         {
             player = (GameObject)GameObject.Instantiate(TITSGame.getPlayerProfile().getPrefab(), Vector3.zero, Quaternion.identity);

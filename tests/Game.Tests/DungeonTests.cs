@@ -105,6 +105,7 @@ public class DungeonTests
         Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
         var markers = UTILS.GlobalFind("action-info-root").Cast<Transform>().Where(t => t.gameObject.activeInHierarchy).Select(t => t.name).ToArray();
         Assert.Equal(new[] { "action-on(Clone)", "action-on(Clone)", "action-on(Clone)", "action-off(Clone)" }, markers);
+        Assert.Equal(AugmentedPlayerManager.getXChoiceRoot().localScale / 50, UTILS.GlobalFind("action-info").localScale);
         Kit.Type("click choice-root-bg-0", "wait 1");
         Assert.Equal(Position.from(1, 2, 0), TITSPlayer.getPosition());
         Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5");
@@ -159,6 +160,8 @@ public class DungeonTests
         Do(() => room.unlock(DIRECTION.EAST));
         Assert.False(room.canNavigateTo(DIRECTION.EAST, true, true));
         Assert.True(room.canNavigateTo(DIRECTION.EAST, true, true, true));
+        // a locked door on the far side of a block does not stop the way through its open one
+        Assert.True(At(3, 0, 0).canNavigateTo(DIRECTION.WEST, true, true));
         // along an axis every step's edge counts, not only the first one
         Assert.True(start.isAxisNavigable(room.getPosition(), true));
         Assert.False(start.isAxisNavigable(room.getPosition()));
@@ -443,5 +446,41 @@ public class DungeonTests
         Assert.Equal(2, two.getBlockCount());
         Assert.Equal(1, two.getBlockCountNoDecor());
         Assert.Equal(1, one.getBlockCountNoDecor());
+    }));
+
+    [Fact]
+    public void A_game_starts_with_the_default_character_when_its_profile_is_missing() => Isolated.Run(() =>
+    {
+        Level(1, "nobody");
+        Assert.Equal("Nobody", TITSGame.getPlayerProfile().getName());
+        Assert.Equal("EXPLORE", TITSGame.getMission().getCode());
+        Assert.True(Knob(DIRECTION.EAST, "door").gameObject.activeSelf);
+    });
+
+    [Fact]
+    public void A_block_free_on_a_side_with_no_peers_listed_is_prepared() => Isolated.Run(() => Do(() =>
+    {
+        var b = new GameObject("b").AddComponent<TITSBlock>();
+        b.n_constraint = TITSBlock.BLOCK_CONSTRAINT.ANY;
+        b.prepare();
+        Assert.Equal(TITSBlock.BLOCK_CONSTRAINT.ANY, b.s_constraint);
+    }));
+
+    [Fact]
+    public void Distances_on_a_level_map_count_the_steps_and_leave_blocks_out_of_reach_at_the_maximum() => Isolated.Run(() => Do(() =>
+    {
+        // two pairs of joined blocks along x, a wall between the pairs
+        var map = new LevelMap(4, 1, 1);
+        for (byte x = 0; x < 4; x++)
+        {
+            var b = new GameObject("b").AddComponent<TITSBlock>();
+            b.clear();
+            if (x % 2 == 0) b.north = TITSBlock.BLOCK_NAV.OPEN; else b.south = TITSBlock.BLOCK_NAV.OPEN;
+            b.prepare();
+            map.setBlock(b, x, 0, 0);
+        }
+        Assert.Equal(1, map.realDistance(Position.from(0, 0, 0), Position.from(1, 0, 0)));
+        Assert.Equal(int.MaxValue, map.realDistance(Position.from(0, 0, 0), Position.from(2, 0, 0)));
+        Assert.Equal(int.MaxValue, map.realDistance(Position.from(0, 0, 0), Position.from(3, 0, 0)));
     }));
 }
