@@ -171,9 +171,9 @@ public class GameItems{
 			return null;
 		}
 		GameState.store (i.getVarName(),1);
-		// The item is added without a duplicate check, so storing twice lists it twice and
-		// removeItem removes only one copy.
-		FOUND_ITEMS.Add(i);
+		// An item already found is listed once, so one removeItem takes it out of the list.
+		if(!FOUND_ITEMS.Contains(i))
+			FOUND_ITEMS.Add(i);
 		return i;
     }
     

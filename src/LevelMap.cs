@@ -978,7 +978,7 @@ public class LevelMap {
 
     public Transform getRoot()
     {
-        return levelmap.root;
+        return root;
     }
 
     public static LevelMap getLevel()

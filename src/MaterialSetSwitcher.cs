@@ -36,7 +36,7 @@ public class MaterialSetSwitcher : MonoBehaviour {
   /// </summary>
   public Material set (int slot, int set, int sindex) {
     if (set >= this.materials.Length) {
-      Debug.LogErrorFormat (this, "{0} is out of bound", sindex);
+      Debug.LogErrorFormat (this, "{0} is out of bound", set);
       return null;
     }
     if (sindex >= materials[set].materials.Length) {

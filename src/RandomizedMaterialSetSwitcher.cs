@@ -30,6 +30,7 @@ public class RandomizedMaterialSetSwitcher : MaterialSetSwitcher, IRandomized {
     titsset.decaluvtone = TITSRandomTone.getInstance (ms.decaluv, ms.decaluvgroup);
     titsset.materialtone = TITSRandomTone.getInstance(ms.tune, ms.group);
     apply(targetRenderer, i, titsset);
+    Destroy(titsset);
   }
 
   static public void apply(Renderer r, TITSMaterialSet[] ms) {

@@ -530,9 +530,8 @@ public class TITSGame
 
         if (newlevel)
         {
-            // The new-level multiplier is the literal 1.1 here, not CONF.SCORE_MULT_NEWLEVEL; a
-            // score of 105 becomes 115.
-            score = Mathf.FloorToInt(score * 1.1f);
+            // The new-level multiplier turns a score of 105 into 126.
+            score = Mathf.FloorToInt(score * CONF.SCORE_MULT_NEWLEVEL);
         }
 
         FGateway.FirebaseManager.logEvent(

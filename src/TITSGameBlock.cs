@@ -326,7 +326,7 @@ public class TITSGameBlock
 			else
 			{
 				light.transform.SetParent(null);
-				light.transform.eulerAngles = Vector3.down;
+				light.transform.eulerAngles = new Vector3(90, 0, 0);
 				light.transform.SetParent(oldParent);
 			}
 		}

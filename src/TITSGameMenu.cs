@@ -80,9 +80,12 @@ public class TITSGameMenu : DeferredBehaviour {
 		if(_open)
 			return;
 
-		// This only warns; the menu still opens over a higher-priority layer.
+		// The menu stays closed while a higher-priority layer is displayed.
 		if(!Controller.hasPriorityOverCurrentLayer(VRUI_LAYER.GAME_LOW))
+		{
 			Debug.LogWarning("Cannot open menu: a layer with higher priority is displayed.");
+			return;
+		}
 
 		_open = true;
         // The open flag is mirrored into GameState under "__menu" so other code can query it.

@@ -148,8 +148,8 @@ public class OnlineTests
             Assert.Contains("\"score-checksums\"", db);
             Assert.Contains("\"log\"", db);
             Assert.True(GameState.retrb("mission:highscore"));
-            Assert.Equal(115, GameState.retrn("mission:score"));
-            Assert.Contains(FirebaseAnalytics.Recorded, r => r.Name == "post_score" && Convert.ToInt64(r.Parameters["score"]) == 115);
+            Assert.Equal(126, GameState.retrn("mission:score"));
+            Assert.Contains(FirebaseAnalytics.Recorded, r => r.Name == "post_score" && Convert.ToInt64(r.Parameters["score"]) == 126);
             Assert.Contains(FirebaseAnalytics.Recorded, r => r.Kind == "screen" && r.Name == "1");
             GameSettings.markOnlineuserCacheDirty();
         }, device);
@@ -167,7 +167,7 @@ public class OnlineTests
             StartGame();
             Assert.Equal("alice", FGateway.FirebaseManager.getUserDisplayName());
             Kit.Type("lookat ok", "wait 3");
-            Assert.Equal("alice\n115", GameObject.Find("score-info").GetComponent<TextMesh>().text);
+            Assert.Equal("alice\n126", GameObject.Find("score-info").GetComponent<TextMesh>().text);
             Assert.EndsWith(GameState.retrl("$explore"), GameObject.Find("level-info").GetComponent<TextMesh>().text);
             Kit.Type("look 0 0", "wait 1", "lookat next", "wait 3");
             Assert.Equal(2, GameState.retrn("#seed"));
@@ -189,7 +189,7 @@ public class OnlineTests
             PlayLevelOne(false);
             Assert.Contains("hash mismatch", log);
             Assert.False(GameState.retrb("mission:validscore"));
-            Assert.Contains("\"score\": 115", File.ReadAllText(Data("database.json")));
+            Assert.Contains("\"score\": 126", File.ReadAllText(Data("database.json")));
         }, device);
         Directory.Delete(device, true);
     }
