@@ -83,7 +83,8 @@ public class GameSettings : MonoBehaviour
         if (ret.exists)
         {
             ret.mail = GameSettings.getStringProperty("_online_user_mail");
-            ret.password = GameSettings.getStringProperty("_online_user_passwd");
+            // No password is kept on the device: the sign-in service keeps the session itself.
+            ret.password = string.Empty;
             ret.nickname = GameSettings.getStringProperty("_online_user_nick");
 
             Debug.LogFormat("[ENGINE] user cache found {0} ({1}) ", ret.mail, ret.nickname);
@@ -100,7 +101,7 @@ public class GameSettings : MonoBehaviour
         Debug.Log("[ENGINE] Caching user: " + u.mail);
 
         setProperty("_online_user_mail", u.mail);
-        setProperty("_online_user_passwd", u.password);
+        removeProperty("_online_user_passwd");
         setProperty("_online_user_nick", u.nickname);
 
         setProperty("_online_user_defined", true);

@@ -67,7 +67,6 @@ public class UserInfoControl : MonoBehaviour
             signinForm.gameObject.SetActive(true);
 
             smail.text = oul.mail;
-            spass.text = oul.password;
         }   
         else
         {
@@ -178,7 +177,7 @@ public class UserInfoControl : MonoBehaviour
 
         if ( FGateway.FirebaseManager.isAuthentified() )
         {
-            GameSettings.cache( new GameSettings.OnlineUser() { mail=smail.text, password=spass.text, nickname=FGateway.FirebaseManager.getUserDisplayName() } );
+            GameSettings.cache( new GameSettings.OnlineUser() { mail=smail.text, nickname=FGateway.FirebaseManager.getUserDisplayName() } );
 
             GameState.store("#nickname", FGateway.FirebaseManager.getUserDisplayName());
 
@@ -207,7 +206,7 @@ public class UserInfoControl : MonoBehaviour
                 }
                 else
                 {
-                    GameSettings.cache( new GameSettings.OnlineUser() { mail=rmail.text, password=rpass.text, nickname=FGateway.FirebaseManager.getUserDisplayName() } );
+                    GameSettings.cache( new GameSettings.OnlineUser() { mail=rmail.text, nickname=FGateway.FirebaseManager.getUserDisplayName() } );
 
                     GameState.store("#nickname", FGateway.FirebaseManager.getUserDisplayName());
 

@@ -510,6 +510,8 @@ namespace FGateway
 
 				fam.status = FB_STATUS.IN_PROGRESS;
 				fam.auth = Firebase.Auth.FirebaseAuth.DefaultInstance;
+				// The SDK keeps the session of an earlier start: that user is still signed in.
+				fam.isAuth = fam.auth.CurrentUser != null;
 				fam.status = FB_STATUS.READY;
 			}
 			

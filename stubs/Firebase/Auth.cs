@@ -1,7 +1,9 @@
 // Local stand-in for the Firebase SDK (not Google's code): replaces Firebase.Auth (email/password
 // sign-in). Accounts live in <data folder>/firebase/users.json, a JSON array of
 // {"uid","email","displayName","photoUrl","salt","passwordHash"}; the hash is hex SHA-256 of
-// (salt bytes + UTF-8 password), the salt base64. The signed-in user is kept in memory only.
+// (salt bytes + UTF-8 password), the salt base64. As the SDK keeps its session on the device, the
+// signed-in user's uid is kept in <data folder>/firebase/session.txt, and a later start finds that
+// user signed in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -72,9 +74,16 @@ namespace Firebase.Auth
 
 		static FirebaseAuth _default;
 		static readonly JsonSerializerOptions opts = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
-		readonly string file;
+		readonly string file, session;
 
-		FirebaseAuth (string f) { file = f; }
+		FirebaseAuth (string f) {
+			file = f;
+			session = Path.Combine (Path.GetDirectoryName (f), "session.txt");
+			string uid = File.Exists (session) ? File.ReadAllText (session) : null;
+			var u = uid == null ? null : load ().Find (x => x.uid == uid);
+			if (u != null)
+				CurrentUser = new FirebaseUser (this, u.uid, u.email, u.displayName, u.photoUrl);
+		}
 
 		public static FirebaseAuth DefaultInstance {
 			get {
@@ -117,6 +126,7 @@ namespace Firebase.Auth
 						save (users);
 					}
 					CurrentUser = new FirebaseUser (this, u.uid, u.email, u.displayName, u.photoUrl);
+					File.WriteAllText (session, u.uid);
 					return Task.FromResult (CurrentUser);
 				}
 			} catch (Exception e) {

@@ -40,6 +40,7 @@ public class OnlineTests
             Assert.Equal("title-screen", APIGateway.UnityLevelName());
             Assert.Contains("\"alice\"", File.ReadAllText(Data("database.json")));
             Assert.Equal("alice@example.com", PlayerPrefs.GetString("_online_user_mail"));
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "playerprefs.json")));
             Kit.Type("click basic3d", "wait 2");
         }, device);
         Isolated.Run(() =>
@@ -56,16 +57,20 @@ public class OnlineTests
         }, device);
         Isolated.Run(() =>
         {
+            // the session is gone (the sign-in service's data cleared): the form has the mail only
+            File.Delete(Data("session.txt"));
             GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "wrong", nickname = "alice" });
             StartGame();
             Assert.Equal("userinfo", APIGateway.UnityLevelName());
             Kit.Type("click signin", "wait 1");
+            Assert.Equal("Password is mandatory", Shown("error"));
+            Kit.Type("type signin-password wrong", "click signin", "wait 1");
             Assert.Equal("Wrong password", Shown("error"));
             Kit.Type("type signin-mail nobody@example.com", "click signin", "wait 1");
             Assert.Equal("Unknown user", Shown("error"));
             Kit.Type("type signin-mail alice@example.com", "type signin-password secret1", "click signin", "wait 2");
             Assert.Equal("gameselection", APIGateway.UnityLevelName());
-            Assert.Equal("secret1", GameSettings.readOnlineUserCache().password);
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "playerprefs.json")));
         }, device);
         Directory.Delete(device, true);
     }
@@ -155,12 +160,14 @@ public class OnlineTests
         }, device);
         Isolated.Run(() =>
         {
+            File.Move(Data("session.txt"), Data("alice-session.txt")); // another device: no session, no cache
             Register("bob");
+            Assert.Equal("bob", FGateway.FirebaseManager.getUserDisplayName());
             PlayLevelOne(false);
             Assert.Equal(55, GameState.retrn("mission:score"));
             Assert.True(GameState.retrb("mission:validscore"));
             Assert.False(GameState.retrb("mission:highscore"));
-            GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "secret1", nickname = "alice" });
+            File.Move(Data("alice-session.txt"), Data("session.txt"), true);
         }, device);
         Isolated.Run(() =>
         {
