@@ -58,9 +58,12 @@ public class FirebaseTITSDBAccess {
 					oncomplete (false, default (T));
 				} else if (task.IsCompleted) {
 					DataSnapshot snapshot = task.Result;
-					// The cast throws inside the continuation if the stored type differs from T,
-					// and oncomplete is then never called.
-					oncomplete (true, (T) snapshot.GetValue (false));
+					// A stored value of another type than T is a failed read.
+					object value = snapshot.GetValue (false);
+					if (value == null || value is T)
+						oncomplete (true, (T) value);
+					else
+						oncomplete (false, default (T));
 				}
 			});
 		} catch { oncomplete (false, default (T)); }

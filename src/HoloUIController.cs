@@ -300,8 +300,8 @@ public class HoloUIController : MonoBehaviour
                             FirebaseTITSDBAccess.readRaw<string>("levels/" + seed + "/mission", (bool read_mission_ok, string cmission) => {
                                 if(read_mission_ok)
                                 {
-                                    // A mission read that fails still counts as found, but the
-                                    // level comes back default, not parsed.
+                                    // A mission read that fails still counts as found, with the
+                                    // mission unknown.
                                     LevelMap.LevelMapWrapper blw = JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data);
                                     // An empty mission falls back to "$unknown".
                                     oncomplete(true, blw, string.IsNullOrEmpty(cmission)?"$unknown":cmission);
@@ -309,7 +309,7 @@ public class HoloUIController : MonoBehaviour
                                 else
                                 {
                                     Debug.LogWarning("[ENGINE] Could not read level mission for seed " + seed);
-                                    oncomplete(true, default(LevelMap.LevelMapWrapper), "$unknown");
+                                    oncomplete(true, JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data), "$unknown");
                                 }
                             });
                         }

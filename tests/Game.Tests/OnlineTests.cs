@@ -117,9 +117,11 @@ public class OnlineTests
 
     /// <summary>From the selection: the first OK shows the level, the second starts it; the player
     /// then goes through the first door or not, and is beaten.</summary>
-    static void PlayLevelOne(bool move)
+    static void PlayLevelOne(bool move, Action shown = null)
     {
-        Kit.Type("lookat ok", "wait 3", "look 0 0", "wait 1", "lookat ok", "wait 3");
+        Kit.Type("lookat ok", "wait 3");
+        shown?.Invoke();
+        Kit.Type("look 0 0", "wait 1", "lookat ok", "wait 3");
         Assert.Equal("dungeon", APIGateway.UnityLevelName());
         if (move) Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5", "click choice-root-bg-0", "wait 1");
         EngineHost.Run(() =>
@@ -161,9 +163,15 @@ public class OnlineTests
         Isolated.Run(() =>
         {
             File.Move(Data("session.txt"), Data("alice-session.txt")); // another device: no session, no cache
+            // a mission stored as a number reads as unknown, and the stored level is still drawn
+            File.WriteAllText(Data("database.json"), File.ReadAllText(Data("database.json")).Replace("\"EXPLORE\"", "3"));
             Register("bob");
             Assert.Equal("bob", FGateway.FirebaseManager.getUserDisplayName());
-            PlayLevelOne(false);
+            PlayLevelOne(false, () =>
+            {
+                Assert.EndsWith(GameState.retrl("$unknown"), GameObject.Find("level-info").GetComponent<TextMesh>().text);
+                Assert.NotEqual(0, GameObject.Find("level").transform.Find("root").childCount);
+            });
             Assert.Equal(55, GameState.retrn("mission:score"));
             Assert.True(GameState.retrb("mission:validscore"));
             Assert.False(GameState.retrb("mission:highscore"));
