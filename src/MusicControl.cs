@@ -20,7 +20,7 @@ public class MusicControl : MonoBehaviour {
 
     static AudioSource ac;
     static float _target_vol, _target_vol_speed, _target_vol_time;
-    static float _target_pitch, _target_pitch_spd, _target_pitch_time = 0.2f;
+    static float _target_pitch = 1f, _target_pitch_spd, _target_pitch_time = 0.2f;
     static Action slide_callback;
 
     void Awake(){
@@ -154,6 +154,9 @@ public class MusicControl : MonoBehaviour {
         // Waits until the clip data is loaded. The final play() is not forced, so disabled music
         // stays silent.
         while(!clip.loadState.Equals(AudioDataLoadState.Loaded)){
+            // A missing or undecodable file never loads: no clip is set.
+            if(clip.loadState == AudioDataLoadState.Failed)
+                yield break;
             yield return www;
         }
         ac.clip = clip;
@@ -202,7 +205,7 @@ public class MusicControl : MonoBehaviour {
     }
 
     public static void seekToMS(long ms){
-        int p = (int)(ms * (ac.clip.frequency/1000));
+        int p = (int)(ms * ac.clip.frequency / 1000);
         if(trace)
             Debug.LogFormat("Music jumped    {0:F2} {1:F2}", Time.timeSinceLevelLoad, _pos() - Time.timeSinceLevelLoad);
         ac.timeSamples = p;

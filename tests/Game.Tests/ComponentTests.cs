@@ -179,6 +179,11 @@ public class ComponentTests
     {
         Kit.Open(Scenes.GAMESELECTION);
         var ac = Find<AudioSource>("music");
+        Find<MusicControl>("music").synch = true;   // a first drift under 0.25 s leaves the pitch alone
+        EngineHost.Run(() => { MusicControl.play("intro"); ac.time = Time.timeSinceLevelLoad + 0.1f; });
+        EngineHost.RunSeconds(0.5f);
+        Assert.InRange(ac.pitch, 0.95f, 1.05f);
+        Find<MusicControl>("music").synch = false;
         Logic("music play theme true");
         Assert.True(ac.isPlaying && ac.loop);
         Assert.Equal("theme", ac.clip.name);
@@ -199,6 +204,8 @@ public class ComponentTests
         Assert.True(ac.isPlaying && ac.time < 0.1f);
         EngineHost.Frame();
         Assert.InRange(ac.time - Time.timeSinceLevelLoad, -0.1f, 0.1f);
+        EngineHost.Run(() => MusicControl.seekToMS(1500));
+        Assert.Equal(1.5f, ac.time, 3);
         Assert.Contains("sfx plays once door volume 0.3", Printed(() => Logic("audiosfx 0.5 door")));
     });
 
