@@ -637,8 +637,11 @@ public class AugmentedPlayerManager : MonoBehaviour {
             _this.itemview.gameObject.SetActive(false);
             _this.itemviewfg.sprite = null;
 
-            if (_item_callback != null) {
-                _item_callback();
+            // Cleared before it runs: it fires once, and a later item may bring its own.
+            Action c = _item_callback;
+            _item_callback = null;
+            if (c != null) {
+                c();
             }
 
         }, false);
@@ -1022,8 +1025,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
             manager.alwaysUI = true;
             // A choice becomes ready only when it has at least one logic item to run.
             manager.setReady(o.lia.Length > 0);
-            // This reads target_layer at the time Awake runs, which means right after AddComponent
-            // inside instanciateMC, where the layer was already set for this menu.
+            // onAwake runs when the bridge starts and attaches this manager, after init: this reads
+            // target_layer as instanciateMC set it for this menu.
             manager.vruiLayer = target_layer;
             // The label is set to empty.
             setlabel(string.Empty);

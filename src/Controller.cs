@@ -393,7 +393,8 @@ public class Controller:MonoBehaviour
 	 */
 	[System.Obsolete]
 	public static bool moveCamera(string transform){
-		return moveCamera(GameObject.Find(transform).transform);
+		GameObject o=GameObject.Find(transform);
+		return moveCamera(o==null?null:o.transform);
 	}
 	
 	[System.Obsolete]
@@ -571,15 +572,15 @@ public class Controller:MonoBehaviour
 	
 
 	/// <summary>
-	/// The head's local rotation is folded into the body and its yaw cleared, so the world
-	/// orientation holds and the body faces where the head looked; the compensation resets to
-	/// match.
+	/// The head's yaw is folded into the body and cleared on the head, which keeps its pitch and
+	/// roll, so the world orientation holds and the body faces where the head looked; the
+	/// compensation resets to match.
 	/// </summary>
 	private static void alignBodyToHead(){
 		if(freadhead && playerExists()){ 
 			Vector3 ynulled=playercamera.transform.localEulerAngles;
 			ynulled.y=0;
-			playercamera.transform.parent.localEulerAngles+=playercamera.transform.localEulerAngles;
+			playercamera.transform.parent.localEulerAngles+=Vector3.up*playercamera.transform.localEulerAngles.y;
 			playercamera.transform.localEulerAngles=ynulled;
 			_compansate=0;
 		}

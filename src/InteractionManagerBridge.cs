@@ -18,7 +18,9 @@ public class InteractionManagerBridge : InteractiveObject {
 
     protected override void ioStart()
         {
-        init();
+        // getManager may have attached the manager already; a second attach repeats its setup.
+        if (!_im)
+            init();
         alwaysUpdate = false;
         }
 
@@ -56,12 +58,12 @@ public class InteractionManagerBridge : InteractiveObject {
 
     public override string getLeftHint()
         {
-        return hintCacheCheck(_im.getLeftHint(),0);
+        return _im ? hintCacheCheck(_im.getLeftHint(),0) : string.Empty;
         }
 
     public override string getRightHint()
         {
-        return hintCacheCheck(_im.getRightHint(), 1);
+        return _im ? hintCacheCheck(_im.getRightHint(), 1) : string.Empty;
         }
 
     public override string getTopHint()
@@ -71,37 +73,37 @@ public class InteractionManagerBridge : InteractiveObject {
 
     public override string getDirectHint()
         {
-        return hintCacheCheck(_im.getDirectHint(), 2);
+        return _im ? hintCacheCheck(_im.getDirectHint(), 2) : string.Empty;
         }
 
     public override string getSightHint()
         {
-        return hintCacheCheck(_im.getName(), 3);
+        return _im ? hintCacheCheck(_im.getName(), 3) : string.Empty;
         }
     protected override void onControl()
         {
             resetcache();
-            _im.onControl();
+            if (_im) _im.onControl();
         }
 
     protected override void onLook(long ms)
         {
-        _im.onLook(ms);
+        if (_im) _im.onLook(ms);
         }
 
     protected override void onRelease()
         {
-        _im.onRelease();
+        if (_im) _im.onRelease();
         }
 
     protected override void onVisible()
         {
-        _im.onVisible();
+        if (_im) _im.onVisible();
         }
 
     protected override void onStared()
         {
-        _im.onStared();
+        if (_im) _im.onStared();
         }
 
     protected override void ioUpdate()
@@ -110,16 +112,16 @@ public class InteractionManagerBridge : InteractiveObject {
 
     protected override void onLeftTilt()
         {
-        _im.onLeftTilt();
+        if (_im) _im.onLeftTilt();
         }
 
     protected override void onRightTilt()
         {
-        _im.onRightTilt();
+        if (_im) _im.onRightTilt();
         }
 
     /// <summary>
-    /// Without a manager the object's own name serves as the id.
+    /// Without a manager the object's own name serves as the id (and it has no hints or events).
     /// </summary>
     public override string getIOId()
         {

@@ -581,13 +581,13 @@ public abstract class InteractiveObject : DeferredBehaviour {
          return false;
       }
 
-      // forceRelease already hands control to the default through requestControl, then the default
-      // is re-assigned and re-controlled here, so the default's onControl can run twice.
+      // forceRelease hands control to the default through requestControl; only when that is refused
+      // is the default assigned and controlled here, so its onControl runs once.
       if ( io.hasControl() ) {
-         io.forceRelease();
-
-         cio = _default;
-         _default._control();
+         if ( !io.forceRelease() ) {
+            cio = _default;
+            _default._control();
+         }
          return true;
       } else {
          Debug.LogErrorFormat(io.gameObject , "[INTERACT] cannot release {0}. {1} has control" , io , cio);

@@ -42,8 +42,8 @@ public class TerminalManager : MonoBehaviour {
 	private static Vector3 _step = new Vector3(0f, -0.0325f, 0f);
 
 	/// <summary>
-	/// Static, so all terminals share one write cursor. It must stay below MAX_ROWS, or pushline
-	/// indexes past rows.
+	/// Static, so all terminals share one write cursor. Lines written at or past MAX_ROWS are not
+	/// shown.
 	/// </summary>
 	static byte cline = 0;
 
@@ -104,6 +104,8 @@ public class TerminalManager : MonoBehaviour {
 		// Each selector covers two rows, so the next row to be written picks its pair. For
 		// example, cline 5 gives selector 2.
 		int id = cline / 2;
+		// After a full page there is no row left to select.
+		if (id >= selectors.Length) return;
 		selectors[id].s = new LogicItem[] {new LogicItem(transform, m)};
 		selectors[id].activateselector();
 	}
@@ -264,7 +266,7 @@ public class TerminalManager : MonoBehaviour {
 	}
 
 	private void pushline(int l, string text) {
-		rows[l] = text;
+		if (l < rows.Length) rows[l] = text;
 	}
 
 	/// <summary>

@@ -47,6 +47,8 @@ public class UnityControl : MonoBehaviour
             return;
         }
         _this.transform.localRotation = Quaternion.identity;
+        // LateUpdate sets the pitch from this sum, so it is cleared too.
+        _this.rotationY = 0f;
     }
     
     public static void setYLock(bool b) {

@@ -77,6 +77,8 @@ public class WEMenuControl : MonoBehaviour{
 		{
 			SceneUtils.instance.runIn(0.2f, () =>
 			{
+				// An earlier pop or clear may have emptied the stack meanwhile.
+				if (_c == null) return;
 				_c.clear ();
 				_c = _c.previous ();
 				if(_c != null) _c.draw(_this);
@@ -156,7 +158,8 @@ public class WEMenuControl : MonoBehaviour{
 		if (_c != null){
 			_c.refresh ();
 
-			//Orbit
+			//Orbit (only once anchored to the player)
+			if (transform.parent == null) return;
 			rroot.y = _y-transform.parent.localEulerAngles.y;
 			transform.localEulerAngles = rroot;
 		}

@@ -141,6 +141,12 @@ public class ComponentTests
         Assert.True(DialogControl.hasDialog());
         Logic("transform.sendmesg terminal clear");
         Assert.Equal("_", screen.text);
+        Assert.DoesNotContain("Exception", Printed(() =>
+        {
+            foreach (string m in new[] { "jumpto 15", "pushline LAST", "pushline PAST", "displaybuffer" })
+                Logic("transform.sendmesg terminal " + m);
+        }));
+        Assert.EndsWith("\nLAST\n", screen.text);
     });
 
     [Fact]

@@ -173,10 +173,12 @@ public class GazeTests
         Assert.True(Near(N("ok").transform.position, Controller.getPosition()));
         Assert.Equal("holo", N("player-root").transform.parent.name);
         Assert.Equal(30, Azimuth());
+        Kit.Type("drag 0 50", "frames 2");   // pitched up: the restore recenters it
         Logic("mark-restore 0");
         Kit.Type("frames 2");
         Assert.True(Near(marked, Controller.getPosition()));
         Assert.Equal(0, Azimuth());
+        Assert.Equal(0, Mathf.Round(Object.FindObjectOfType<UnityControl>().transform.localEulerAngles.x));
     });
 
     [Fact]
@@ -273,6 +275,15 @@ public class GazeTests
         Assert.False(AugmentedPlayerManager.isMCActive());
         Logic("inventory close");
         Kit.Type("wait 0.5");
+        Logic("inventory show manual {store _shown 1}");   // an item's callback runs at its close; a later item has its own
+        Kit.Type("wait 0.5");
+        Logic("inventory close");
+        Kit.Type("wait 0.5");
+        Logic("inventory show manual {store _again 1}");
+        Kit.Type("wait 0.5");
+        Logic("inventory close");
+        Kit.Type("wait 0.5");
+        Assert.Equal(("1", "1"), (GameState.retr("_shown"), GameState.retr("_again")));
         Logic("message hello");
         Kit.Type("wait 1", "click message-close");
         float swap = N("game-message").GetComponent<VRUIItem>().getCurrentSwapY();

@@ -147,7 +147,12 @@ public class SceneObjectTests
             var pillar = Cube("pillar", 1);
             pillar.AddComponent<IOVoid>().vruiLayer = VRUI_LAYER.GAME_LOW;
             pillar.SetActive(true);
+            var post = Cube("post", 2, -1);     // a bridge with no manager: named by its object, nothing to hint
+            post.AddComponent<InteractionManagerBridge>().vruiLayer = VRUI_LAYER.GAME_LOW;
+            post.SetActive(true);
         });
+        Assert.DoesNotContain("Exception", Printed(() => Kit.Type("lookat post", "wait 0.6", "tilt right", "frames 6")));
+        Assert.Equal("post", InteractiveObject.getCio().getIOId());
         Kit.Type("lookat statue", "frames 6");
         Assert.Equal(("statue", "Statue"), (InteractiveObject.getCio().name, Text("ICubeText")));
         Kit.Type("lookat pillar", "wait 0.6", "tilt right", "frames 6");
