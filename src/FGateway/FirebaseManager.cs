@@ -522,6 +522,7 @@ namespace FGateway
 			public Task SigninAsync (string email, string password)	{
 				fam.status = FB_STATUS.IN_PROGRESS;
 				isAuth = false;
+				FirebaseManager.authErrorCode = string.Empty;
 				
 				DebugLog (String.Format("[AUTH] Attempting to sign in as {0}...", email));
 
@@ -535,6 +536,7 @@ namespace FGateway
 			public Task CreateUserAsync (string email, string password, string nickname) {
 				fam.status = FB_STATUS.IN_PROGRESS;
 				isAuth = false;
+				FirebaseManager.authErrorCode = string.Empty;
 
 				DebugLog(String.Format ("Attempting to create user {1} ({0})...", email, nickname));
 
