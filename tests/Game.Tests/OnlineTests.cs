@@ -40,6 +40,7 @@ public class OnlineTests
             Assert.Equal("title-screen", APIGateway.UnityLevelName());
             Assert.Contains("\"alice\"", File.ReadAllText(Data("database.json")));
             Assert.Equal("alice@example.com", PlayerPrefs.GetString("_online_user_mail"));
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "playerprefs.json")));
             Kit.Type("click basic3d", "wait 2");
         }, device);
         Isolated.Run(() =>
@@ -56,16 +57,20 @@ public class OnlineTests
         }, device);
         Isolated.Run(() =>
         {
+            // the session is gone (the sign-in service's data cleared): the form has the mail only
+            File.Delete(Data("session.txt"));
             GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "wrong", nickname = "alice" });
             StartGame();
             Assert.Equal("userinfo", APIGateway.UnityLevelName());
             Kit.Type("click signin", "wait 1");
+            Assert.Equal("Password is mandatory", Shown("error"));
+            Kit.Type("type signin-password wrong", "click signin", "wait 1");
             Assert.Equal("Wrong password", Shown("error"));
             Kit.Type("type signin-mail nobody@example.com", "click signin", "wait 1");
             Assert.Equal("Unknown user", Shown("error"));
             Kit.Type("type signin-mail alice@example.com", "type signin-password secret1", "click signin", "wait 2");
             Assert.Equal("gameselection", APIGateway.UnityLevelName());
-            Assert.Equal("secret1", GameSettings.readOnlineUserCache().password);
+            Assert.DoesNotContain("secret1", File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), "playerprefs.json")));
         }, device);
         Directory.Delete(device, true);
     }
@@ -112,9 +117,11 @@ public class OnlineTests
 
     /// <summary>From the selection: the first OK shows the level, the second starts it; the player
     /// then goes through the first door or not, and is beaten.</summary>
-    static void PlayLevelOne(bool move)
+    static void PlayLevelOne(bool move, Action shown = null)
     {
-        Kit.Type("lookat ok", "wait 3", "look 0 0", "wait 1", "lookat ok", "wait 3");
+        Kit.Type("lookat ok", "wait 3");
+        shown?.Invoke();
+        Kit.Type("look 0 0", "wait 1", "lookat ok", "wait 3");
         Assert.Equal("dungeon", APIGateway.UnityLevelName());
         if (move) Kit.Type("lookat knob-east-door", "wait 0.5", "trigger", "wait 0.5", "click choice-root-bg-0", "wait 1");
         EngineHost.Run(() =>
@@ -155,12 +162,20 @@ public class OnlineTests
         }, device);
         Isolated.Run(() =>
         {
+            File.Move(Data("session.txt"), Data("alice-session.txt")); // another device: no session, no cache
+            // a mission stored as a number reads as unknown, and the stored level is still drawn
+            File.WriteAllText(Data("database.json"), File.ReadAllText(Data("database.json")).Replace("\"EXPLORE\"", "3"));
             Register("bob");
-            PlayLevelOne(false);
+            Assert.Equal("bob", FGateway.FirebaseManager.getUserDisplayName());
+            PlayLevelOne(false, () =>
+            {
+                Assert.EndsWith(GameState.retrl("$unknown"), GameObject.Find("level-info").GetComponent<TextMesh>().text);
+                Assert.NotEqual(0, GameObject.Find("level").transform.Find("root").childCount);
+            });
             Assert.Equal(55, GameState.retrn("mission:score"));
             Assert.True(GameState.retrb("mission:validscore"));
             Assert.False(GameState.retrb("mission:highscore"));
-            GameSettings.cache(new GameSettings.OnlineUser { mail = "alice@example.com", password = "secret1", nickname = "alice" });
+            File.Move(Data("alice-session.txt"), Data("session.txt"), true);
         }, device);
         Isolated.Run(() =>
         {
