@@ -13,7 +13,7 @@ public class TITSGameBlock
 	/// strictly exceeds maxnoise, so on ties the first block parsed wins.
 	/// </summary>
 	private static Position noisestposition;
-	private static byte maxnoise = 0;
+	private static int maxnoise = 0;
 	/// <summary>
 	/// Positions of blocks with stairs (open up or down navigation), keyed by floor Z. It is shared
 	/// by all blocks and cleared in onBeforeDraw.
@@ -820,9 +820,9 @@ public class TITSGameBlock
 	 */
 	public static void onNewTurn()
 	{
-		// maxnoise is reset each turn so noisestposition follows the current turn's loudest block
-		// and does not keep a past peak.
-		maxnoise = 0;
+		// maxnoise is reset below any noise each turn so noisestposition follows the current turn's
+		// loudest block (the first parsed when all are silent) and does not keep a past peak.
+		maxnoise = -1;
 		AugmentedPlayerManager.discardMC();
 
 		//1. update noise levels in block
