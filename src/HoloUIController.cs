@@ -298,18 +298,18 @@ public class HoloUIController : MonoBehaviour
                         {                            
                             Debug.Log("[ENGINE] Read level data (online game)");
                             FirebaseTITSDBAccess.readRaw<string>("levels/" + seed + "/mission", (bool read_mission_ok, string cmission) => {
+                                // A mission read that fails still counts as found, with the
+                                // mission unknown.
+                                LevelMap.LevelMapWrapper blw = JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data);
                                 if(read_mission_ok)
                                 {
-                                    // A mission read that fails still counts as found, with the
-                                    // mission unknown.
-                                    LevelMap.LevelMapWrapper blw = JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data);
                                     // An empty mission falls back to "$unknown".
                                     oncomplete(true, blw, string.IsNullOrEmpty(cmission)?"$unknown":cmission);
                                 }
                                 else
                                 {
                                     Debug.LogWarning("[ENGINE] Could not read level mission for seed " + seed);
-                                    oncomplete(true, JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data), "$unknown");
+                                    oncomplete(true, blw, "$unknown");
                                 }
                             });
                         }
