@@ -293,7 +293,7 @@ public class LogicItem {
 						// The stored index is wrapped back into the variable, so each run picks
 						// blocks[n % count]. Example: 3 blocks and a stored 4 run blocks[1] and
 						// store 1. A negative value wraps from the end: -1 runs blocks[2].
-						int i=(GameState.retrn(vars[1])%(vars.Length-2)+(vars.Length-2))%(vars.Length-2);
+						int i=(GameState.retrn(vars[1])%blocks.Length+blocks.Length)%blocks.Length;
 						GameState.store(vars[1],i);
 						process(blocks[i]);
 					});
