@@ -11,7 +11,7 @@ public class Controller:MonoBehaviour
 	//Position of the camera on the avatar
 	public Vector3 cameraOffset = new Vector3(0f, 0.85f, 0f);
 	//avatar
-	private static Vector3 camero_offset=new Vector3();
+	private static Vector3 camera_offset=new Vector3();
 	private static GameObject player;
 	//camera
 	private static GameObject playercamera;
@@ -25,7 +25,7 @@ public class Controller:MonoBehaviour
 	[Tooltip("Is the scene navigable?")]
 	public bool walkmode=true;
 	
-	private static bool islookinghorizonstricly;
+	private static bool islookinghorizonstrictly;
 	private static Vector3 velocity=new Vector3();
 	//input
 	private bool onsbtn_r;
@@ -34,7 +34,7 @@ public class Controller:MonoBehaviour
 	private bool flicktrig;
 	private long lasttilt;
 	private long ms;
-	public static bool freadhead=false;
+	public static bool freehead=false;
 	
 	/*
 	 * to avoid tediously call methods through Update, a list of behaviours able to avoid update issues: they call in best moments 
@@ -66,7 +66,7 @@ public class Controller:MonoBehaviour
 	*/
 	void Update () {
 		hgazing = aproc.islookinghorizon;
-		islookinghorizonstricly=aproc.islookinghorizonstrictly;
+		islookinghorizonstrictly=aproc.islookinghorizonstrictly;
 		rtilt=aproc.isrighttilt;
 		ltilt=aproc.islefttilt;
 		
@@ -201,7 +201,7 @@ public class Controller:MonoBehaviour
 		// Static fields must be set before lockAvatar, because lockAvatar reads playerInput and
 		// _this.
 		transform.position=Vector3.zero;
-		camero_offset=cameraOffset;
+		camera_offset=cameraOffset;
 		lockAvatar(!walkmode);
 		InteractiveObject.setDefaultIO(GetComponent<InteractiveObject>());
 
@@ -412,12 +412,12 @@ public class Controller:MonoBehaviour
 	public static void restoreCamera(){
 		Controller.getCameraTransform().SetParent(getPlayerTransform());
 		Controller.getCameraTransform().localRotation=Quaternion.identity;
-		Controller.getCameraTransform().localPosition=camero_offset;
+		Controller.getCameraTransform().localPosition=camera_offset;
 	}
 	
 	public static void adjustCameraVOffset(float y){
-		camero_offset.y=y;
-		Controller.getCameraTransform().localPosition=camero_offset;
+		camera_offset.y=y;
+		Controller.getCameraTransform().localPosition=camera_offset;
 	}
 	
 	/*
@@ -520,8 +520,8 @@ public class Controller:MonoBehaviour
     public static bool isPrimaryTrigger(){
         return lhead || _this.onsbtn_l;
     }
-	public static bool isLookingHorizonStricly(){
-		return islookinghorizonstricly;
+	public static bool isLookingHorizonStrictly(){
+		return islookinghorizonstrictly;
 	}
 
 
@@ -566,7 +566,7 @@ public class Controller:MonoBehaviour
 	
 	private static readonly float _MAX_Y=70;
 	private static readonly float _HARD_Y=60;
-	private static float _compansate=0;
+	private static float _compensate=0;
 	private static float _head_delta=0;
 	
 	
@@ -577,18 +577,18 @@ public class Controller:MonoBehaviour
 	/// compensation resets to match.
 	/// </summary>
 	private static void alignBodyToHead(){
-		if(freadhead && playerExists()){ 
+		if(freehead && playerExists()){ 
 			Vector3 ynulled=playercamera.transform.localEulerAngles;
 			ynulled.y=0;
 			playercamera.transform.parent.localEulerAngles+=Vector3.up*playercamera.transform.localEulerAngles.y;
 			playercamera.transform.localEulerAngles=ynulled;
-			_compansate=0;
+			_compensate=0;
 		}
 	}
 
 	
 	public static float getPlayerAzimuth(){
-		if(freadhead){
+		if(freehead){
 			// In this mode azimuth is body yaw plus head yaw, wrapped; for example 300 + 90 gives
 			// 30.
 			return (getPlayerTransform().localEulerAngles.y+getCameraTransform().localEulerAngles.y)%360;
@@ -631,32 +631,32 @@ public class Controller:MonoBehaviour
 		
 		
 		
-		if(freadhead)
+		if(freehead)
 		{
-			_headv.y=getHeadAzimuth()+_compansate;
-			_playerv.y=getExtraAzimuth()-_compansate;
+			_headv.y=getHeadAzimuth()+_compensate;
+			_playerv.y=getExtraAzimuth()-_compensate;
 			// Head yaw relative to the compensation, mapped into -180 to 180.
-			_head_delta=Mathf.DeltaAngle(_headv.y-_compansate,-_compansate);
+			_head_delta=Mathf.DeltaAngle(_headv.y-_compensate,-_compensate);
 			
 			// Standing still, the body closes a sixth of the head offset each update. While moving
 			// it does nothing up to 60 degrees, ramps from 1/300 to 1/6 between 60 and 70, and
 			// uses 1/6 above 70; at 65 it divides by Lerp(300,6,0.5)=153.
 			if(!isMoving()){
-				_compansate+=_head_delta/6f;
+				_compensate+=_head_delta/6f;
 			}else if(Mathf.Abs(_head_delta)>_MAX_Y){
-				_compansate+=(_head_delta/6f);
+				_compensate+=(_head_delta/6f);
 			}else if(Mathf.Abs(_head_delta)>_HARD_Y){
-				_compansate+=_head_delta/Mathf.Lerp(300,6,(Mathf.Abs(_head_delta)-_HARD_Y)/(_MAX_Y-_HARD_Y));
+				_compensate+=_head_delta/Mathf.Lerp(300,6,(Mathf.Abs(_head_delta)-_HARD_Y)/(_MAX_Y-_HARD_Y));
 			}
 		}else {
 			_headv.y=0;
 			_playerv.y=getAzimuth();
 		}
 		// Wrapping keeps the compensation within (-360, 360).
-		_compansate%=360;
+		_compensate%=360;
 		playercamera.transform.parent.localEulerAngles=_playerv;
 		playercamera.transform.localEulerAngles=_headv;
-		playercamera.transform.localPosition=camero_offset;
+		playercamera.transform.localPosition=camera_offset;
 	}
 	
 	

@@ -33,7 +33,7 @@ public class IODefaultGazeBridge : InteractiveObject {
         {
             // Both modes need a level, steady gaze, an allowed VR UI and no cooldown from a recent
             // tilt.
-            walkready = turnready = Controller.isStaring() && Controller.isLookingHorizonStricly() && Controller.isVRUIAllowed() && !impeded;
+            walkready = turnready = Controller.isStaring() && Controller.isLookingHorizonStrictly() && Controller.isVRUIAllowed() && !impeded;
 
             if (!isReady())
                 walkready = turnready = walkready && (!locked || hasRepeatedControl());
