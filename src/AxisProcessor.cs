@@ -21,7 +21,7 @@ public class AxisProcessor : MonoBehaviour {
 	public bool islookinghorizonstrictly { get; private set; }
 	public bool islefttilt { get; private set; }
 	public bool isrighttilt { get; private set; }
-	public bool isstarring { get; private set; }
+	public bool isstaring { get; private set; }
 	public bool islhead { get; private set; }
 	public bool isrhead { get; private set; }
 
@@ -74,13 +74,13 @@ public class AxisProcessor : MonoBehaviour {
 			_anchor = f;
 			_stillms = now;
 		}
-		isstarring = now-_stillms>=STARE_MS;
+		isstaring = now-_stillms>=STARE_MS;
 	}
 
 	public string getDebug() {
 		return string.Format("el {0:0} tilt {1:0} {2}{3}{4}{5}{6}", _e, _t,
 			islookinghorizonstrictly ? "H" : islookinghorizon ? "h" : "-",
-			isstarring ? "S" : "-",
+			isstaring ? "S" : "-",
 			islhead ? "L" : isrhead ? "R" : "-",
 			islefttilt ? "<" : isrighttilt ? ">" : "-",
 			detectflick ? "f" : "");

@@ -128,7 +128,7 @@ public class Controller:MonoBehaviour
 			}
 		}
 		/*HEADTILT INPUTS*/
-		staring=aproc.isstarring;
+		staring=aproc.isstaring;
 		lhead=aproc.islhead;
 		rhead=aproc.isrhead;
 		

@@ -259,14 +259,14 @@ public class LogicTests
         var ap = Head("look 0 60");
         Assert.True(ap.islookinghorizon);
         Assert.False(ap.islookinghorizonstrictly);
-        Assert.False(ap.isstarring);
+        Assert.False(ap.isstaring);
         Head("look 0 -30");
         Assert.True(ap.islookinghorizon);
         Head("look 0 -50");
         Assert.False(ap.islookinghorizon);
         Head("look 0 10", "wait 0.2", "look 2 10");
         Assert.True(ap.islookinghorizonstrictly);
-        Assert.True(ap.isstarring);
+        Assert.True(ap.isstaring);
     });
 
     [Fact]
