@@ -43,7 +43,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
     Transform _gazesrc;
     Transform ihintl;
     Transform ihintr;
-    Renderer icubrenderer;
+    Renderer icuberenderer;
     Renderer icubetextrender;
     Renderer icubetextrender_l;
     Renderer icubetextrender_r;
@@ -195,8 +195,8 @@ public class AugmentedPlayerManager : MonoBehaviour {
             return;
         }
 
-        icubrenderer = icube.GetComponent<Renderer>();
-        icubrenderer.enabled = false;
+        icuberenderer = icube.GetComponent<Renderer>();
+        icuberenderer.enabled = false;
 
         icubetextrender = icubetext.GetComponent<Renderer>();
         icubetextrender.enabled   = false;
@@ -736,7 +736,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
             return;
         }
  
-        if (!_this.icubrenderer.enabled) {
+        if (!_this.icuberenderer.enabled) {
             return;
         }
 
@@ -791,14 +791,14 @@ public class AugmentedPlayerManager : MonoBehaviour {
         // While shutting down or during a quick-time, the cube mesh shrinks at 2 units per second,
         // going from 1 to 0 in half a second. This matches the 0.5 s delay in disableCube.
         if (shutdowninprogress || doquicktime) {
-            _this.icubrenderer.transform.localScale = Vector3.MoveTowards(_this.icubrenderer.transform.localScale, Vector3.zero, Time.deltaTime * 2.0f);
+            _this.icuberenderer.transform.localScale = Vector3.MoveTowards(_this.icuberenderer.transform.localScale, Vector3.zero, Time.deltaTime * 2.0f);
         } else {
-            _this.icubrenderer.transform.localScale = Vector3.MoveTowards(_this.icubrenderer.transform.localScale, Vector3.one, Time.deltaTime * 2.0f);
+            _this.icuberenderer.transform.localScale = Vector3.MoveTowards(_this.icuberenderer.transform.localScale, Vector3.one, Time.deltaTime * 2.0f);
         }
 
         if (shutdowninprogress) {
-            ihintl.localScale = _this.icubrenderer.transform.localScale;
-            ihintr.localScale = _this.icubrenderer.transform.localScale;
+            ihintl.localScale = _this.icuberenderer.transform.localScale;
+            ihintr.localScale = _this.icuberenderer.transform.localScale;
         } else {
             ihintl.localScale = Vector3.one;
             ihintr.localScale = Vector3.one;
@@ -809,7 +809,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
 
     #region R_QUICKTIMEEVNET
 
-    static void __c(Material m, float v) {
+    static void setClip(Material m, float v) {
         // Clip threshold of 1.1 - v. At v = 0 this is 1.1 and at v = 1 it is 0.1.
         m.SetFloat("_Clip", 1.1f - v);
     }
@@ -874,7 +874,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
     }
 
     public static bool isCubeActive() {
-        return _this.icubrenderer.enabled;
+        return _this.icuberenderer.enabled;
     }
 
     public static void parkCube(bool b) {
@@ -893,7 +893,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
 
         // When re-enabled during the half-second shutdown, clearing shutdowninprogress makes the
         // pending disable callback do nothing.
-        if (!_this.icubrenderer.enabled || _this.shutdowninprogress) {
+        if (!_this.icuberenderer.enabled || _this.shutdowninprogress) {
 
             _this.shutdowninprogress = false;
 
@@ -901,7 +901,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
                 Debug.Log("AugmentedPlayerManager:enableCube:" + m);
             }
             
-            _this.icubrenderer.enabled = true;
+            _this.icuberenderer.enabled = true;
 
             _this.icubetextrender.enabled     = true;
             // A side text and its hint are only shown when that side has text, whether it is null
@@ -937,7 +937,7 @@ public class AugmentedPlayerManager : MonoBehaviour {
         SceneUtils.instance.runIn(0.5f, () => {
             if (_this.shutdowninprogress) {
 
-                _this.icubrenderer.enabled        = false;
+                _this.icuberenderer.enabled       = false;
 
                 _this.icubetextrender.enabled     = false;
                 _this.icubehintrenderer_l.enabled = false;
@@ -979,10 +979,10 @@ public class AugmentedPlayerManager : MonoBehaviour {
         // The four segments fill at different speeds. At f = 0.4 segment 0 is full (0.4 * 2.5 = 1)
         // while segment 3 is only 0.4^4 ≈ 0.026. The fourth power keeps each segment's early
         // growth slow.
-        __c( m0, Mathf.Pow( Mathf.Clamp01(f * 2.5f), 4.0f));
-        __c( m1, Mathf.Pow( Mathf.Clamp01(f * 2.0f), 4.0f));
-        __c( m2, Mathf.Pow( Mathf.Clamp01(f * 1.5f), 4.0f));
-        __c( m3, Mathf.Pow( Mathf.Clamp01(f), 4.0f));
+        setClip( m0, Mathf.Pow( Mathf.Clamp01(f * 2.5f), 4.0f));
+        setClip( m1, Mathf.Pow( Mathf.Clamp01(f * 2.0f), 4.0f));
+        setClip( m2, Mathf.Pow( Mathf.Clamp01(f * 1.5f), 4.0f));
+        setClip( m3, Mathf.Pow( Mathf.Clamp01(f), 4.0f));
 
         // A completed ring stays visible for a quarter second and then resets.
         if (f >= 1.0f) {
