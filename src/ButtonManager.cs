@@ -17,7 +17,7 @@ public class ButtonManager : MonoBehaviour {
 	/// Set by grant() and deny() to latch the button; while set, off() does nothing and trigger
 	/// plays no sound.
 	/// </summary>
-	private bool b = false;
+	private bool latched = false;
 	
 	private static Color coff = new Color (0.3f, 0.3f, 0.3f);
 
@@ -38,31 +38,31 @@ public class ButtonManager : MonoBehaviour {
 	}
 
 	public void off () {
-		if (b)
+		if (latched)
 			return;
 
 		_p.material = _base;
 		_button.color = coff;
 		_p.enabled = false;
-		b = false;
+		latched = false;
 	}
 
 	/// <summary>
 	/// The only way to release a latched button.
 	/// </summary>
 	public void forceoff () {
-		b = false;
+		latched = false;
 		off ();
 	}
 
 	public void grant () {
 		trigger (true);
-		b = true;
+		latched = true;
 	}
 
 	public void deny () {
 		trigger (false);
-		b = true;
+		latched = true;
 	}
 
 	/// <summary>
@@ -77,7 +77,7 @@ public class ButtonManager : MonoBehaviour {
 		_button.color = _p.material.color;
 		_p.enabled = true;
 		
-		if (!b)
+		if (!latched)
 			audiosrc.PlayOneShot (granted ? grantsound : denysound);
 	
 	}

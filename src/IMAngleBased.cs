@@ -20,7 +20,7 @@ public class IMAngleBased : DeferredBehaviour {
 
     private InteractionManagerBridge _imb;
 
-    private bool _b=false;
+    private bool _activated=false;
 
     private LogicItem on;
     private LogicItem off;
@@ -62,13 +62,13 @@ public class IMAngleBased : DeferredBehaviour {
         check &= (_angle <= maxangle);
 
         // Only transitions run scripts, so holding the gaze does not repeat them.
-        if (check != _b)
+        if (check != _activated)
             {
             if (check)
                 LogicItem.process(on);
             else
                 LogicItem.process(off);
-            _b=check;
+            _activated=check;
             }
         }
 

@@ -28,7 +28,7 @@ public class IMbuttoncommand : InteractionManager
 
     private CardboardAudioSource audiosrc;
     
-    private bool b;
+    private bool stared;
 
     static Color coff = new Color(0.3f, 0.3f, 0.3f);
     protected override void onAwake()
@@ -58,12 +58,12 @@ public class IMbuttoncommand : InteractionManager
     public override void onRelease()
         {
         manager.setReady(false);
-        SceneUtils.instance.runIn(b ? 1f : 0f, () =>
+        SceneUtils.instance.runIn(stared ? 1f : 0f, () =>
         {
         _p.material = _base;
         _button.color = coff;
         _p.enabled = false;
-        b = false;
+        stared = false;
         manager.setReady(true);
         });
         }
@@ -73,8 +73,8 @@ public class IMbuttoncommand : InteractionManager
         _p.material = granted?grantmat:denymat;
         _button.color = _p.material.color;
         _p.enabled = true;
-        // b limits sound and action to the first stare until release clears it.
-        if (!b)
+        // stared limits sound and action to the first stare until release clears it.
+        if (!stared)
             {
             audiosrc.PlayOneShot(granted ? grantsound : denysound); 
             if (action != null)
@@ -86,7 +86,7 @@ public class IMbuttoncommand : InteractionManager
                     }
                 }
             }
-            b = true;
+            stared = true;
         manager.setReady(false);
         }
 

@@ -68,7 +68,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
 
    private static InteractiveObject _default=null;
    private static InteractiveObject cio=null;
-   private bool p=true;
+   private bool lastready=true;
 
    #region UNITY_METHODS
    private void Awake() {
@@ -110,7 +110,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
          STORE.Add(k , this);
       }
 
-      p = !ready;
+      lastready = !ready;
       setReady(ready);
    }
 
@@ -474,12 +474,12 @@ public abstract class InteractiveObject : DeferredBehaviour {
    }
 
    /// <summary>
-   /// p holds the last applied state, so the hooks and collider toggle run only on change. Start
-   /// sets p to !ready so the first call always applies.
+   /// lastready holds the last applied state, so the hooks and collider toggle run only on change.
+   /// Start sets lastready to !ready so the first call always applies.
    /// </summary>
    public void setReady(bool b) {
       ready = b;
-      if ( p!=ready ) {
+      if ( lastready!=ready ) {
          if ( tracecontrol ) {
             Debug.LogFormat(this , "[INTERACT] [{2}] IO: {0} state={1}" , this  , ready , Time.frameCount);
          }
@@ -495,7 +495,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
             _collider.enabled = ready;
          }
       }
-      p = ready;
+      lastready = ready;
    }
 
    public bool isReady() {
