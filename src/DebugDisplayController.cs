@@ -31,7 +31,7 @@ public class DebugDisplayController : MonoBehaviour {
     		return;
     	}
     	tm = GetComponentInChildren<TextMesh>();
-    	StartCoroutine( u() );
+    	StartCoroutine( refresh() );
     	setVisible( enableAtStart );
     }
 
@@ -69,7 +69,7 @@ public class DebugDisplayController : MonoBehaviour {
     /// Refreshes about every 0.2 s by starting a fresh copy of itself, not by looping. The text is
     /// rebuilt only while active.
     /// </summary>
-    IEnumerator u(){
+    IEnumerator refresh(){
 
     	yield return new WaitForSeconds(0.2f);
 
@@ -88,7 +88,7 @@ public class DebugDisplayController : MonoBehaviour {
 
 	    }
 
-    	StartCoroutine( u() );
+    	StartCoroutine( refresh() );
 
     }
 
