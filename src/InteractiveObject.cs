@@ -196,7 +196,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
       // Progress is pushed before msstared grows this frame, so the shown value trails the counter
       // by one frame.
       if ( hasControl() && Controller.isStaring() && isLookedAt && !stared && stareTime > 20 ) {
-         progress( (float)msstared /(float) stareTime );
+         progress( (float)msstared / stareTime );
       }
 
       // Stare time is measured in scaled frame time, not wall time: at 60 fps and speed 1000 one
@@ -794,7 +794,7 @@ public abstract class InteractiveObject : DeferredBehaviour {
 
    public static bool hasPriorityOver(VRUI_LAYER layera , VRUI_LAYER layerb) {
       // A lower enum value means higher priority.
-      return (int)layera < (int)layerb;
+      return layera < layerb;
 	}
 
 	#endregion

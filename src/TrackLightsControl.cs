@@ -30,7 +30,7 @@ public class TrackLightsControl : MonoBehaviour
 			tr.SetParent(transform);
 
 			// Copies are spaced x_offset apart along local forward.
-			tr.localPosition = Vector3.forward * (float)i * x_offset;
+			tr.localPosition = Vector3.forward * i * x_offset;
 			tr.localRotation = source.localRotation;
 			_array[i] = tr.GetComponent<Renderer>();
 			_array[i].enabled = false;
