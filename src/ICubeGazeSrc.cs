@@ -24,8 +24,7 @@ public class ICubeGazeSrc :  MonoBehaviour
     /// </summary>
     void Update()
         {
-            bool showeditor = !GameSettings.isVRActive();
-            if (showeditor)
+            if (!GameSettings.isVRActive())
                 {
                     r.enabled = false;
                 return;

@@ -16,8 +16,7 @@ public class TextProgress : MonoBehaviour {
 		{
 			return;
 		}
-		int l = (int)(p.progress * 10);
-		tm.text = new string ('.', l);
+		tm.text = new string ('.', (int)(p.progress * 10));
 	}
 
 }

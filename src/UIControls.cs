@@ -89,8 +89,7 @@ public class UIControls : MonoBehaviour
                 }
                 if(AugmentedPlayerManager.isMCActive()) {
                     // Any active MC not created by the clicked object is discarded.
-                    bool diff = !AugmentedPlayerManager.isMCInstanciatedBy(h);
-                    if(diff) {
+                    if(!AugmentedPlayerManager.isMCInstanciatedBy(h)) {
                         AugmentedPlayerManager.discardMC();
                     }
                 }
