@@ -113,7 +113,7 @@ public class GameItems{
 	/// <summary>
 	/// MAX_ITEMS only sets the starting capacity, not a limit.
 	/// </summary>
-	private static List<Item> FOUND_ITEMS=new List<Item>((int)MAX_ITEMS);
+	private static List<Item> FOUND_ITEMS=new List<Item>(MAX_ITEMS);
 	
 	protected static void select(Item item){
 		// Every other found item is unselected. Those calls reset the static selection too, so the

@@ -284,9 +284,9 @@ public class TITSBlock : MonoBehaviour, IRandomized
                     Projector proj = spot.AddComponent<Projector>();
                     proj.fieldOfView = f.shadow.fov;
                     proj.material = f.shadow.material;
-                    proj.ignoreLayers = (int) f.shadow.ignoremask;
+                    proj.ignoreLayers = f.shadow.ignoremask;
                     proj.farClipPlane = f.shadow.far;
-                    proj.ignoreLayers = (int)f.shadow.ignoremask;
+                    proj.ignoreLayers = f.shadow.ignoremask;
 
                 }
                 
@@ -478,7 +478,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
     }
 
     public void setNav(BLOCK_DIRECTION dir, BLOCK_NAV nav) {
-        switch ((BLOCK_DIRECTION)dir) {
+        switch (dir) {
 
             case BLOCK_DIRECTION.DOWN:
                 down = nav;

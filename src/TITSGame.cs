@@ -1391,7 +1391,7 @@ public class TITSGame
     /** Ticket tickstart **/
     public static long getTickStart()
     {
-        return (long)tickstart;
+        return tickstart;
     }
 
 

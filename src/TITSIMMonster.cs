@@ -32,7 +32,7 @@ public class TITSIMMonster : InteractionManager
      **/
     public static TITSIMMonster span(TITSMonsterProfile profile, TITSGameBlock block, string name)
     {
-        GameObject go = (GameObject)GameObject.Instantiate(profile.getPrefab());
+        GameObject go = GameObject.Instantiate(profile.getPrefab());
         go.name = name;
 
         if (go.GetComponent<Collider>() == null)

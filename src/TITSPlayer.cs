@@ -141,7 +141,7 @@ public class TITSPlayer
             return;
         if (!player)
         {
-            player = (GameObject)GameObject.Instantiate(TITSGame.getPlayerProfile().getPrefab(), Vector3.zero, Quaternion.identity);
+            player = GameObject.Instantiate(TITSGame.getPlayerProfile().getPrefab(), Vector3.zero, Quaternion.identity);
             AutoDamping damping = player.GetComponent<AutoDamping>();
             player.transform.SetParent(span.transform);
             player.name = "player-avatar";
