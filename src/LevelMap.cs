@@ -84,8 +84,7 @@ public class LevelMap {
 
 		// x+1 neighbour: the new block's n face must accept the neighbour's s face and the
 		// reverse, so both sides of every join are checked.
-		Block neig = getBlock (x + 1, y, z);
-		Block n = neig;
+		Block n = getBlock (x + 1, y, z);
 		if(n != null && n.getState().Equals (Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if (!TITSBlock.ConstraintMatch (block, n.getBlock ().s_peers, n.getBlock ().s_constraint)
@@ -112,8 +111,7 @@ public class LevelMap {
 		}
 
 		// x-1 neighbour mirrors the x+1 check with the faces swapped: new s against neighbour n.
-		Block next = getBlock (x - 1, y, z);
-		n = next;
+		n = getBlock (x - 1, y, z);
 		if(n != null && n.getState().Equals (Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().n_peers, n.getBlock().n_constraint)
@@ -140,8 +138,7 @@ public class LevelMap {
 		}
 
 		// y-1 neighbour: new e face against the neighbour's w face.
-		Block prev = getBlock (x, y - 1, z);
-		n = prev;
+		n = getBlock (x, y - 1, z);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().w_peers, n.getBlock().w_constraint)
@@ -168,8 +165,7 @@ public class LevelMap {
 		}
 
 		// y+1 neighbour: new w face against the neighbour's e face.
-		Block context = getBlock (x, y + 1, z);
-		n = context;
+		n = getBlock (x, y + 1, z);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().e_peers, n.getBlock().e_constraint)
@@ -203,8 +199,7 @@ public class LevelMap {
 
 		// Below: new d face against the neighbour's u face, with the same BLOCK/BLOCKSOFT rule as
 		// y+1, so a BLOCKSOFT bottom may sit on the grid floor but not over an empty cell.
-		Block bottom = getBlock (x, y, z - 1);
-		n = bottom;
+		n = getBlock (x, y, z - 1);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().u_peers, n.getBlock().u_constraint)
@@ -238,8 +233,7 @@ public class LevelMap {
 
 		// Above: new u face against the neighbour's d face; only BLOCK rejects an empty cell
 		// above.
-		Block top = getBlock (x, y, z + 1);
-		n = top;
+		n = getBlock (x, y, z + 1);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().d_peers, n.getBlock().d_constraint)

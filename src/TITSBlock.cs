@@ -214,8 +214,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
                         if (TITSMission.objectiveExists())
                             continue;
 
-                        int l = LevelMap.getLevel().realDistance(TITSPlayer.getPosition(), gameblock.getPosition());
-                        if(l < TITSGame.CONF.MIN_SEEK_DISTANCE)
+                        if(LevelMap.getLevel().realDistance(TITSPlayer.getPosition(), gameblock.getPosition()) < TITSGame.CONF.MIN_SEEK_DISTANCE)
                         {
                             if(TRACE)
                                 Debug.Log("Objective must be farther out");

@@ -596,8 +596,7 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
                     continue;
 
                 //! Go deeper
-                bool found = buildlevel(map, next, x, y, z);
-                if (found)
+                if (buildlevel(map, next, x, y, z))
                     return true;
             }
         }

@@ -272,8 +272,7 @@ class TITSMission_Explore : TITSMission
     {
         // 55 per visited block minus 5 per move, never below 0.
         int score = 55 * history.Count;
-        int nbmove = TITSGame.getTotalMoves();
-        score -= 5 * nbmove;
+        score -= 5 * TITSGame.getTotalMoves();
 
         if (score < 0)
         {
@@ -286,8 +285,7 @@ class TITSMission_Explore : TITSMission
     public override int getScore()
     {
         int score = 55 * history.Count;
-        int nbmove = TITSGame.getTotalMoves();
-        score -= 5 * nbmove;
+        score -= 5 * TITSGame.getTotalMoves();
 
         if (score < 0)
         {
