@@ -127,15 +127,15 @@ public class RandomManager
         if(tone.tune==TUNE.UNSEEDED) {
             return RandomManager.enginerandom();
         }
-        // RANDOM returns the previous shared value held in fs[8] and then replaces it with a fresh
-        // draw, so consecutive RANDOM calls chain one value behind.
-        float f = fs[8];
+        // RANDOM returns the previous shared value held in its slot and then replaces it with a
+        // fresh draw, so consecutive RANDOM calls chain one value behind.
+        float f = fs[(int)TUNE.RANDOM];
         if(tone.tune==TUNE.GROUP) {
             return RandomManager.fromstore(tone.group);
         } else if(tone.tune!=TUNE.RANDOM) {
             f = fs[(int)tone.tune];
         } else {
-            fs[8] = RandomManager.fetch();
+            fs[(int)TUNE.RANDOM] = RandomManager.fetch();
         }
         return f;
     }
