@@ -12,7 +12,7 @@ public class RandomManager
     private static readonly bool TRACE = false;
     private static Dictionary<string, float> randomstore = new Dictionary<string, float>();
     private static List<IRandomized> addons = new List<IRandomized>();
-    private static int _i = -1;
+    private static int _seed = -1;
     private static int i = 1;
     private static TITSRandomTone random = TITSRandomTone.getInstance(TUNE.RANDOM);
     private static long MAX_SEED = 9L;
@@ -50,11 +50,11 @@ public class RandomManager
     /// Rewinds the counter to the last seed so the next randomize replays the same values.
     /// </summary>
     public static void reseed() {
-        RandomManager.seed(_i);
+        RandomManager.seed(_seed);
     }
     
     public static int getseed() {
-        return _i;
+        return _seed;
     }
     
     /// <summary>
@@ -63,8 +63,8 @@ public class RandomManager
     /// </summary>
     public static void seed(int s) {
         i = s;
-        RandomManager._i = i;
-        GameState.store("__seed", _i);
+        RandomManager._seed = i;
+        GameState.store("__seed", _seed);
     }
     
     public static void setMaxSeed(long max) {
@@ -111,7 +111,7 @@ public class RandomManager
     }
 
     private static void debug(string s) {
-        Debug.Log(string.Format("[Random] [{0}] [{1}] {2}", _i, i, s));
+        Debug.Log(string.Format("[Random] [{0}] [{1}] {2}", _seed, i, s));
     }
 
     [Obsolete]
