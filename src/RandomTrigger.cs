@@ -3,7 +3,7 @@ using UnityEngine;
 [RequireComponent(typeof(Animator))]
 public class RandomTrigger : MonoBehaviour {
 
-	Animator _a;
+	Animator _animator;
 
 	[Range(0, 1)]
 	public float chance = 0.5f;
@@ -13,7 +13,7 @@ public class RandomTrigger : MonoBehaviour {
 	long ms;
 
 	void Awake(){
-		_a = GetComponent<Animator>();
+		_animator = GetComponent<Animator>();
 	}
 
 	/// <summary>
@@ -25,7 +25,7 @@ public class RandomTrigger : MonoBehaviour {
 			return;
 		ms = UTILS.getMS();
 		if(Random.Range(0f, 1f) < chance){
-			_a.SetTrigger(triggername);
+			_animator.SetTrigger(triggername);
 		}
 
 	}
