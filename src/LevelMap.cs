@@ -439,13 +439,13 @@ public class LevelMap {
 		int count = 0;
 		int dirty = 0;
 		string dump = string.Empty;
-		for (byte z = 0; z < sx; z++) {
-			for (byte x = 0; x < sy; x++) {
-				for (byte y = 0; y < sz; y++) {
+		for (byte x = 0; x < sx; x++) {
+			for (byte y = 0; y < sy; y++) {
+				for (byte z = 0; z < sz; z++) {
 					count++;
-					if (map [z, x, y] != null && map [z, x, y].isDirty ())
+					if (map [x, y, z] != null && map [x, y, z].isDirty ())
 						dirty++;
-					dump += string.Format ("[{0},{1},{2}] {3}\n", z, x, y, map [z, x, y] != null && map [z, x, y].getBlock () != null ? map [z, x, y].getBlock ().ToString () : "<empty>");
+					dump += string.Format ("[{0},{1},{2}] {3}\n", x, y, z, map [x, y, z] != null && map [x, y, z].getBlock () != null ? map [x, y, z].getBlock ().ToString () : "<empty>");
 				}
 			}
 		}
