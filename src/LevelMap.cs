@@ -289,7 +289,7 @@ public class LevelMap {
 		return b;
 	}
 
-	protected Block getNeighboorBlock(Block b, DIRECTION dir) {
+	protected Block getNeighbourBlock(Block b, DIRECTION dir) {
 		Position pos = b.position + dir;
 		return getBlock (pos.X (), pos.Y (), pos.Z ());
 	}
@@ -416,7 +416,7 @@ public class LevelMap {
 	/// Counts DIRTY neighbours; z-1 is never counted, and fixedz also drops z+1 so only the four
 	/// same-layer neighbours remain.
 	/// </summary>
-	public int dirtyneighboours(byte x, byte y, byte z, bool fixedz=false) {
+	public int dirtyneighbours(byte x, byte y, byte z, bool fixedz=false) {
 		int value = 0;
 		if (isInBounds (x+1, y, z) && isDirty (x+1, y, z))
 			value++;
@@ -833,7 +833,7 @@ public class LevelMap {
     /// </summary>
     private OcclusionUnitPass occlusionPass(Block self, DIRECTION dir)
     {
-        Block next = getNeighboorBlock(self, dir);
+        Block next = getNeighbourBlock(self, dir);
         bool direct = false, wallhit = false, empty = false;
         byte inherit = 0;
         if (next == null || unprocessed.Contains(next))

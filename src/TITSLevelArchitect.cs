@@ -458,7 +458,7 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
 
         bool found;
         //! operate and recurse
-        if (!map.isDirty(x, y, z) && map.dirtyneighboours(x, y, z, true) < 1)
+        if (!map.isDirty(x, y, z) && map.dirtyneighbours(x, y, z, true) < 1)
         {
             byte miny;
             byte maxy;
