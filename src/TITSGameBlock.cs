@@ -715,34 +715,34 @@ public class TITSGameBlock
 	 */
 	public bool isAxisNavigable(Position target, bool passdoors = false, bool passbeasts = true)
 	{
-		Position tmpl = this.position - target;
-		Position tmpp = this.position;
+		Position offset = this.position - target;
+		Position current = this.position;
 		
 		//not on the same floor
-		if (tmpl.Z() != 0)
+		if (offset.Z() != 0)
 			return false;
 		
 		//not on the same axis
-		if (Mathf.Min(Mathf.Abs(tmpl.X()), Mathf.Abs(tmpl.Y())) != 0)
+		if (Mathf.Min(Mathf.Abs(offset.X()), Mathf.Abs(offset.Y())) != 0)
 			return false;
 		
 		// Each step moves one cell toward the target along the shared axis. Every step must be
 		// navigable, and when passbeasts is false, intermediate blocks with monsters block the
 		// path.
-		while ((target - tmpp).sqdistance() > 0)
+		while ((target - current).sqdistance() > 0)
 		{
-			TITSGameBlock o = LevelMap.getLevel().getTITSBlock(tmpp);
+			TITSGameBlock o = LevelMap.getLevel().getTITSBlock(current);
 			
-			Position np = Position.movetowards(tmpp, target, 1);
-			DIRECTION dir = (np - tmpp).toDirection();
+			Position np = Position.movetowards(current, target, 1);
+			DIRECTION dir = (np - current).toDirection();
 			
 			if (!o.canNavigateTo(dir, passdoors, true))
 				return false;
 			
-			if (!passbeasts && position != tmpp && o.hasMonsters())
+			if (!passbeasts && position != current && o.hasMonsters())
 				return false;
 			
-			tmpp = tmpp + dir;
+			current = current + dir;
 		}
 		
 		return true;
