@@ -164,7 +164,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
         }
 
         furnroot = APIGateway.UnityInstanciate("furnitures-root", transform, Vector3.zero, Vector3.zero).transform;
-        // Layer 14 per the existing note; the occlusion pass finds this root by name.
+        // The occlusion pass finds this root by name.
         furnroot.gameObject.layer = 14; //Imp Furnitures
 
 
