@@ -84,8 +84,7 @@ public class LevelMap {
 
 		// x+1 neighbour: the new block's n face must accept the neighbour's s face and the
 		// reverse, so both sides of every join are checked.
-		Block neig = getBlock (x + 1, y, z);
-		Block n = neig;
+		Block n = getBlock (x + 1, y, z);
 		if(n != null && n.getState().Equals (Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if (!TITSBlock.ConstraintMatch (block, n.getBlock ().s_peers, n.getBlock ().s_constraint)
@@ -112,8 +111,7 @@ public class LevelMap {
 		}
 
 		// x-1 neighbour mirrors the x+1 check with the faces swapped: new s against neighbour n.
-		Block next = getBlock (x - 1, y, z);
-		n = next;
+		n = getBlock (x - 1, y, z);
 		if(n != null && n.getState().Equals (Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().n_peers, n.getBlock().n_constraint)
@@ -140,8 +138,7 @@ public class LevelMap {
 		}
 
 		// y-1 neighbour: new e face against the neighbour's w face.
-		Block prev = getBlock (x, y - 1, z);
-		n = prev;
+		n = getBlock (x, y - 1, z);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().w_peers, n.getBlock().w_constraint)
@@ -168,8 +165,7 @@ public class LevelMap {
 		}
 
 		// y+1 neighbour: new w face against the neighbour's e face.
-		Block context = getBlock (x, y + 1, z);
-		n = context;
+		n = getBlock (x, y + 1, z);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().e_peers, n.getBlock().e_constraint)
@@ -203,8 +199,7 @@ public class LevelMap {
 
 		// Below: new d face against the neighbour's u face, with the same BLOCK/BLOCKSOFT rule as
 		// y+1, so a BLOCKSOFT bottom may sit on the grid floor but not over an empty cell.
-		Block bottom = getBlock (x, y, z - 1);
-		n = bottom;
+		n = getBlock (x, y, z - 1);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().u_peers, n.getBlock().u_constraint)
@@ -238,8 +233,7 @@ public class LevelMap {
 
 		// Above: new u face against the neighbour's d face; only BLOCK rejects an empty cell
 		// above.
-		Block top = getBlock (x, y, z + 1);
-		n = top;
+		n = getBlock (x, y, z + 1);
 		if(n != null && n.getState().Equals(Block.BLOCK_STATE.SET)) {
 			if (block != null) {
 				if(!TITSBlock.ConstraintMatch(block, n.getBlock().d_peers, n.getBlock().d_constraint)
@@ -295,7 +289,7 @@ public class LevelMap {
 		return b;
 	}
 
-	protected Block getNeighboorBlock(Block b, DIRECTION dir) {
+	protected Block getNeighbourBlock(Block b, DIRECTION dir) {
 		Position pos = b.position + dir;
 		return getBlock (pos.X (), pos.Y (), pos.Z ());
 	}
@@ -422,7 +416,7 @@ public class LevelMap {
 	/// Counts DIRTY neighbours; z-1 is never counted, and fixedz also drops z+1 so only the four
 	/// same-layer neighbours remain.
 	/// </summary>
-	public int dirtyneighboours(byte x, byte y, byte z, bool fixedz=false) {
+	public int dirtyneighbours(byte x, byte y, byte z, bool fixedz=false) {
 		int value = 0;
 		if (isInBounds (x+1, y, z) && isDirty (x+1, y, z))
 			value++;
@@ -445,13 +439,13 @@ public class LevelMap {
 		int count = 0;
 		int dirty = 0;
 		string dump = string.Empty;
-		for (byte z = 0; z < sx; z++) {
-			for (byte x = 0; x < sy; x++) {
-				for (byte y = 0; y < sz; y++) {
+		for (byte x = 0; x < sx; x++) {
+			for (byte y = 0; y < sy; y++) {
+				for (byte z = 0; z < sz; z++) {
 					count++;
-					if (map [z, x, y] != null && map [z, x, y].isDirty ())
+					if (map [x, y, z] != null && map [x, y, z].isDirty ())
 						dirty++;
-					dump += string.Format ("[{0},{1},{2}] {3}\n", z, x, y, map [z, x, y] != null && map [z, x, y].getBlock () != null ? map [z, x, y].getBlock ().ToString () : "<empty>");
+					dump += string.Format ("[{0},{1},{2}] {3}\n", x, y, z, map [x, y, z] != null && map [x, y, z].getBlock () != null ? map [x, y, z].getBlock ().ToString () : "<empty>");
 				}
 			}
 		}
@@ -839,7 +833,7 @@ public class LevelMap {
     /// </summary>
     private OcclusionUnitPass occlusionPass(Block self, DIRECTION dir)
     {
-        Block next = getNeighboorBlock(self, dir);
+        Block next = getNeighbourBlock(self, dir);
         bool direct = false, wallhit = false, empty = false;
         byte inherit = 0;
         if (next == null || unprocessed.Contains(next))

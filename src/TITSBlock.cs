@@ -164,7 +164,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
         }
 
         furnroot = APIGateway.UnityInstanciate("furnitures-root", transform, Vector3.zero, Vector3.zero).transform;
-        // Layer 14 per the existing note; the occlusion pass finds this root by name.
+        // The occlusion pass finds this root by name.
         furnroot.gameObject.layer = 14; //Imp Furnitures
 
 
@@ -214,8 +214,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
                         if (TITSMission.objectiveExists())
                             continue;
 
-                        int l = LevelMap.getLevel().realDistance(TITSPlayer.getPosition(), gameblock.getPosition());
-                        if(l < TITSGame.CONF.MIN_SEEK_DISTANCE)
+                        if(LevelMap.getLevel().realDistance(TITSPlayer.getPosition(), gameblock.getPosition()) < TITSGame.CONF.MIN_SEEK_DISTANCE)
                         {
                             if(TRACE)
                                 Debug.Log("Objective must be farther out");
@@ -284,9 +283,9 @@ public class TITSBlock : MonoBehaviour, IRandomized
                     Projector proj = spot.AddComponent<Projector>();
                     proj.fieldOfView = f.shadow.fov;
                     proj.material = f.shadow.material;
-                    proj.ignoreLayers = (int) f.shadow.ignoremask;
+                    proj.ignoreLayers = f.shadow.ignoremask;
                     proj.farClipPlane = f.shadow.far;
-                    proj.ignoreLayers = (int)f.shadow.ignoremask;
+                    proj.ignoreLayers = f.shadow.ignoremask;
 
                 }
                 
@@ -478,7 +477,7 @@ public class TITSBlock : MonoBehaviour, IRandomized
     }
 
     public void setNav(BLOCK_DIRECTION dir, BLOCK_NAV nav) {
-        switch ((BLOCK_DIRECTION)dir) {
+        switch (dir) {
 
             case BLOCK_DIRECTION.DOWN:
                 down = nav;

@@ -458,7 +458,7 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
 
         bool found;
         //! operate and recurse
-        if (!map.isDirty(x, y, z) && map.dirtyneighboours(x, y, z, true) < 1)
+        if (!map.isDirty(x, y, z) && map.dirtyneighbours(x, y, z, true) < 1)
         {
             byte miny;
             byte maxy;
@@ -596,8 +596,7 @@ public class TITSLevelArchitect : MonoBehaviour, IRandomized
                     continue;
 
                 //! Go deeper
-                bool found = buildlevel(map, next, x, y, z);
-                if (found)
+                if (buildlevel(map, next, x, y, z))
                     return true;
             }
         }
