@@ -52,7 +52,7 @@ public class FaderControl : MonoBehaviour {
 		// High sorting order so the overlay sorts in front of renderers with a lower order.
 		_r.sortingOrder = 99;
 
-		Controller.addLayerControl( () => (VRUI_LAYER)(isFading() ? -1 : 9999) );
+		Controller.addLayerControl( () => isFading() ? VRUI_LAYER.DISABLED : VRUI_LAYER.UNDEFINED );
 	}
 
 	public static void abort(){
