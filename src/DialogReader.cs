@@ -134,13 +134,13 @@ public class DialogReader
     StringReader reader = new StringReader(data);
 
     System.Collections.Generic.List<SentenceGeneric> currentDialog = null;
-    System.Text.StringBuilder currentDialogHook = null;
+    System.Text.StringBuilder macroText = null;
 
     String[] p = null;
 
     String line = null;
     String hook = null;
-    String dialogDialogHook = null;
+    String macroKey = null;
     int i = 0;
 
     while ((line = reader.ReadLine()) != null)
@@ -190,8 +190,8 @@ public class DialogReader
             }
             else
             {
-              dialogDialogHook = line.Trim();
-              currentDialogHook = new System.Text.StringBuilder();
+              macroKey = line.Trim();
+              macroText = new System.Text.StringBuilder();
             }
             continue;
           }
@@ -201,18 +201,18 @@ public class DialogReader
           {
             // empty line
             hook = null;
-            if (dialogDialogHook != null)
+            if (macroKey != null)
             {
-              currentDialogHook = currentDialogHook.Replace(@"\n", "\n");
-              if (currentDialogHook.Length > 0)
+              macroText = macroText.Replace(@"\n", "\n");
+              if (macroText.Length > 0)
               {
                 // Drops the "\n" appended after the last collected line.
-                currentDialogHook.Remove(currentDialogHook.Length - 1, 1); // removes the last \n
+                macroText.Remove(macroText.Length - 1, 1); // removes the last \n
               }
 
-              GameState.store(dialogDialogHook, currentDialogHook.ToString());
-              currentDialogHook = null;
-              dialogDialogHook = null;
+              GameState.store(macroKey, macroText.ToString());
+              macroText = null;
+              macroKey = null;
             }
           }
           else
@@ -263,9 +263,9 @@ public class DialogReader
                 }
               }
             }
-            else if (dialogDialogHook != null)
+            else if (macroKey != null)
             {
-              currentDialogHook.Append(line).Append("\n");
+              macroText.Append(line).Append("\n");
             }
             else
             {
@@ -284,7 +284,7 @@ public class DialogReader
 
     // A block not closed by a blank line at end of file is dropped: dialogs keep their lines, but
     // a pending macro is never stored.
-    if (hook != null || dialogDialogHook != null)
+    if (hook != null || macroKey != null)
     {
       Debug.LogWarningFormat("{0}:missing final empty line", res);
     }
