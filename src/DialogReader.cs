@@ -11,8 +11,8 @@ public class DialogReader
 {
   public static bool initialized = false;
 
-  private static readonly string[] SPLIT1 = new string[] { "||" };
-  private static readonly string[] SPLIT3 = new string[] { "\n" };
+  private static readonly string[] SPLIT_FIELDS = new string[] { "||" };
+  private static readonly string[] SPLIT_LF = new string[] { "\n" };
 
 
   private static System.Collections.Generic.Dictionary<String, System.Collections.Generic.List<SentenceGeneric>> DIALOGS = new System.Collections.Generic.Dictionary<String, System.Collections.Generic.List<SentenceGeneric>>();
@@ -110,7 +110,7 @@ public class DialogReader
       {
         if (typeof(SentenceText).IsAssignableFrom(sentence.GetType()))
         {
-          foreach (string l in ((SentenceText)sentence).str.Split(SPLIT3, System.StringSplitOptions.None))
+          foreach (string l in ((SentenceText)sentence).str.Split(SPLIT_LF, System.StringSplitOptions.None))
           {
             // Each display line should fit in 36 characters; longer ones are only warned about.
             if (l.Length > 36)
@@ -238,7 +238,7 @@ public class DialogReader
               {
                 // Format is who||mood||text or who||mood||seconds||text; with three fields the
                 // duration comes from the word count.
-                p = line.Trim().Split(SPLIT1, System.StringSplitOptions.None);
+                p = line.Trim().Split(SPLIT_FIELDS, System.StringSplitOptions.None);
 
                 if (p.Length < 3)
                 {
