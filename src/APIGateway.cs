@@ -54,7 +54,7 @@ public static class APIGateway {
     /// A new instance of the prefab at that Resources path.
     /// </summary>
     public static GameObject UnityGetInstance(string prefab) {
-        return (GameObject)Object.Instantiate(Resources.Load<GameObject>(prefab));
+        return Object.Instantiate(Resources.Load<GameObject>(prefab));
     }
 
     /// <summary>

@@ -248,12 +248,12 @@ public class DialogReader
                 {
                   if (p.Length == 3)
                   {
-                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), p[2].Replace(@"\n", "\n"))));
+                    currentDialog.Add(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), p[2].Replace(@"\n", "\n")));
                   }
                   else
                   {
                     // The duration is read with a dot, whatever the device locale.
-                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture), p[3].Replace(@"\n", "\n"))));
+                    currentDialog.Add(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture), p[3].Replace(@"\n", "\n")));
                   }
 
                   if (sg != null)

@@ -226,7 +226,7 @@ public class MusicControl : MonoBehaviour {
 
     static float _pos(){
         // Clip position in seconds, derived from samples.
-        return (float)ac.timeSamples/(float)ac.clip.frequency;
+        return (float)ac.timeSamples/ac.clip.frequency;
     }
 
 }

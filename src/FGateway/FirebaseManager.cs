@@ -426,7 +426,7 @@ namespace FGateway
 			}
 
 			public void logEvent (string name, string param, float value) {
-				Firebase.Analytics.FirebaseAnalytics.LogEvent (name, param, (double)value);
+				Firebase.Analytics.FirebaseAnalytics.LogEvent (name, param, value);
 			}
 
 			public void logEvent (string name, params Parameter[] value) {
