@@ -226,14 +226,14 @@ public class LogicItem {
 			StringBuilder sb = new StringBuilder(this.__src_line.Trim());
 			// Brace depth is a byte, so a stray '}' before any '{' wraps it to 255 and every
 			// following space and ';' is then protected.
-			byte phi = 0;
+			byte depth = 0;
 			bool ins= false;
 			for (int i=0;i<sb.Length; i++) {
-				if (sb[i]=='{') phi ++;
-				if (sb[i]=='}') phi --;
+				if (sb[i]=='{') depth ++;
+				if (sb[i]=='}') depth --;
 				if (sb[i]=='"') ins=!ins;
-				if (sb[i]==' '&& phi>0) sb[i] = '^';
-				if (sb[i]==';'&& phi>0) sb[i] = '¤';
+				if (sb[i]==' '&& depth>0) sb[i] = '^';
+				if (sb[i]==';'&& depth>0) sb[i] = '¤';
 				// A space inside double quotes becomes a no-break space, so a quoted string stays
 				// one token. This runs after the brace test, so a space that is both quoted and
 				// inside braces ends up as '^'.
@@ -1204,12 +1204,12 @@ public class LogicItem {
 		if (tracenested)
 			Debug.Log (this.__src_iline + "     pre-proc1:" + str);
 		StringBuilder sb = new StringBuilder(str.Trim());
-		byte phi = 0;
+		byte depth = 0;
 		for (int i=0;i<sb.Length; i++) {
-			if (sb[i]=='{') phi ++;
-			if (sb[i]=='}') phi --;
-			if (sb[i]==' '&& phi>0) sb[i] = '^';
-			if (sb[i]==';'&& phi>0) sb[i] = '¤';
+			if (sb[i]=='{') depth ++;
+			if (sb[i]=='}') depth --;
+			if (sb[i]==' '&& depth>0) sb[i] = '^';
+			if (sb[i]==';'&& depth>0) sb[i] = '¤';
 		}
 
 		str = sb.ToString ();
