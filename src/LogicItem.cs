@@ -1234,9 +1234,9 @@ public class LogicItem {
 		if (id.StartsWith("%")) {
 			LogicItem.process(LogicItem.at(id), source);
 		} else if (id.StartsWith("@")) {
-			Dialog test = new Dialog (SentenceGeneric.at(id));
-			test.setSource (id);
-			DialogControl.sendDialog(test);
+			Dialog dialog = new Dialog (SentenceGeneric.at(id));
+			dialog.setSource (id);
+			DialogControl.sendDialog(dialog);
 		} else {
 			Debug.LogWarningFormat("{0}:{1}:{2}:unknown command: {4}\n{3}",
 					this.__src_file, this.__src_iline, this.__src_line, this.__id, id);
@@ -1248,9 +1248,9 @@ public class LogicItem {
 		if (id.StartsWith("@")) {
 			// The callback uses the source as it is when the dialog ends, not the source at send
 			// time.
-			Dialog test = new Dialog (SentenceGeneric.at(id), () => LogicItem.process(lia, source));
-			test.setSource (id);
-			DialogControl.sendDialog(test);
+			Dialog dialog = new Dialog (SentenceGeneric.at(id), () => LogicItem.process(lia, source));
+			dialog.setSource (id);
+			DialogControl.sendDialog(dialog);
 		} else {
 			Debug.LogWarningFormat("{0}:{1}:{2}:routewithcallback only supported for dialogs: {4}\n{3}",
 					this.__src_file, this.__src_iline, this.__src_line, this.__id, id);
