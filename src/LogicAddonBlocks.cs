@@ -108,9 +108,9 @@ public class LogicAddonBlocks : ILogicAddon {
   /// "block-nav "y" up open ".
   /// </summary>
   Action bagtologic(string[] vars){
-    var bvarirable = Variable.prefetch (vars [1]);
+    var bagName = Variable.prefetch (vars [1]);
     return () => {
-      foreach (var v in bags[bvarirable.asString()]) {
+      foreach (var v in bags[bagName.asString()]) {
         var local = string.Empty; 
         for (int i = 0; i < vars.Length; i ++){
           if (i==1) local += "\"" + v + "\"";
