@@ -22,17 +22,17 @@ public class NPCInteractionManager : IMScripted {
         {
             // This compares the speaker's Value string, so CharacterName must match a key such as
             // "eden" and not a display name.
-            bool tlktr = DialogControl.getWho() != null && DialogControl.getWho().Value.Equals(this.CharacterName);
+            bool talking = DialogControl.getWho() != null && DialogControl.getWho().Value.Equals(this.CharacterName);
             // Start and end are sent only when the talking state changes.
             if(this.controller.isTalkOn())
             {
-                if(!tlktr)
+                if(!talking)
                     controller.onEndTalking();
 
             }
             else
             {
-                if (tlktr)
+                if (talking)
                     controller.onStartTalking();
 
             }
