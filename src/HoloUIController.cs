@@ -148,7 +148,7 @@ public class HoloUIController : MonoBehaviour
         // "%%" in the localised text is replaced by the seed.
         info.text = GameState.retrl("loading-level").Replace("%%", "" + seed);
         retrievelevel(seed,
-            (bool ok, LevelMap.LevelMapWrapper blw, string cmission) =>
+            (bool ok, LevelMap.LevelMapWrapper level, string cmission) =>
             {
                 if (ok)
                 {
@@ -160,13 +160,13 @@ public class HoloUIController : MonoBehaviour
                         {
                             _lock = false;
                             Debug.Log("[ENGINE] High score found for level " + seed);
-                            displayLevelInfos(blw, cmission, score_data.score.ToString(), score_data.nickname);
+                            displayLevelInfos(level, cmission, score_data.score.ToString(), score_data.nickname);
                         }
                         else
                         {
                             _lock = false;
                             Debug.Log("[ENGINE] No score for level " + seed);
-                            displayLevelInfos(blw, cmission);
+                            displayLevelInfos(level, cmission);
                         }
                     });
                 }
@@ -300,16 +300,16 @@ public class HoloUIController : MonoBehaviour
                             FirebaseTITSDBAccess.readRaw<string>("levels/" + seed + "/mission", (bool read_mission_ok, string cmission) => {
                                 // A mission read that fails still counts as found, with the
                                 // mission unknown.
-                                LevelMap.LevelMapWrapper blw = JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data);
+                                LevelMap.LevelMapWrapper level = JsonUtility.FromJson<LevelMap.LevelMapWrapper>(data.data);
                                 if(read_mission_ok)
                                 {
                                     // An empty mission falls back to "$unknown".
-                                    oncomplete(true, blw, string.IsNullOrEmpty(cmission)?"$unknown":cmission);
+                                    oncomplete(true, level, string.IsNullOrEmpty(cmission)?"$unknown":cmission);
                                 }
                                 else
                                 {
                                     Debug.LogWarning("[ENGINE] Could not read level mission for seed " + seed);
-                                    oncomplete(true, blw, "$unknown");
+                                    oncomplete(true, level, "$unknown");
                                 }
                             });
                         }
