@@ -36,10 +36,10 @@ public class SceneloadControler : MonoBehaviour
     private GameObject msgview;
     private GameObject logoview;
 
-    private float f;
-    private string m;
+    private float loadDelay;
+    private string loadMessage;
 
-    static private int d = 1;
+    static private int sceneIndex = 1;
 
     static private bool startup = true;
 
@@ -57,8 +57,8 @@ public class SceneloadControler : MonoBehaviour
         msgview     = GameObject.Find("view-message");
         logoview    = GameObject.Find("view-logo");
 
-        f = GameState.retrf("__scene_load_timer");
-        m = GameState.retr("__scene_load_message");
+        loadDelay = GameState.retrf("__scene_load_timer");
+        loadMessage = GameState.retr("__scene_load_message");
 
         // scene randomizer 
 		RandomManager.seed();
@@ -81,7 +81,7 @@ public class SceneloadControler : MonoBehaviour
         }
         else
         {
-            if (string.IsNullOrEmpty(m))
+            if (string.IsNullOrEmpty(loadMessage))
             {
                 dfview.gameObject.SetActive(true);
                 
@@ -111,7 +111,7 @@ public class SceneloadControler : MonoBehaviour
 
                 TextMesh t = msgview.transform.FindChild("Text").GetComponent<TextMesh>();
 
-                t.text = m;
+                t.text = loadMessage;
 
             }
             
@@ -228,15 +228,15 @@ public class SceneloadControler : MonoBehaviour
     {
         if ( GameSettings.hasProperty(keytag) )
         {
-            d = GameSettings.getIntProperty(keytag);
+            sceneIndex = GameSettings.getIntProperty(keytag);
 
-            if (d < 1 )
+            if (sceneIndex < 1 )
             {
-                d = 1;
+                sceneIndex = 1;
             }
         }
 
-        if (GameState.retrb("#modeok") && d <= 1)
+        if (GameState.retrb("#modeok") && sceneIndex <= 1)
         {
             Debug.Log("[ENGINE] Loading saved scene");
             LogicItem.process("%loadSavedScene");
@@ -245,18 +245,18 @@ public class SceneloadControler : MonoBehaviour
 
         Debug.Log("[ENGINE] Starting game...");
 
-        if ( string.IsNullOrEmpty(m) )
+        if ( string.IsNullOrEmpty(loadMessage) )
         {
             StartCoroutine("Launch");
         }
         else
         {
-            if (f >= 5.0f)
+            if (loadDelay >= 5.0f)
             {
                 msgview.GetComponentInChildren<AudioSource>().Play();
             }
 
-            SceneUtils.instance.runIn(f, () => { StartCoroutine("Launch"); } );
+            SceneUtils.instance.runIn(loadDelay, () => { StartCoroutine("Launch"); } );
 
         }
     }
@@ -275,14 +275,14 @@ public class SceneloadControler : MonoBehaviour
 
     IEnumerator Launch()
     {
-        Debug.Log("[ENGINE] SceneloadControler:Loading scene " + d);
+        Debug.Log("[ENGINE] SceneloadControler:Loading scene " + sceneIndex);
 
         GameSettings.removeProperty(keytag);
 
         GameState.reset("__scene_load_message");
         GameState.reset("__scene_load_timer");
 
-        progress = APIGateway.UnityStartSceneAsync(d, ThreadPriority.BelowNormal);
+        progress = APIGateway.UnityStartSceneAsync(sceneIndex, ThreadPriority.BelowNormal);
 
         yield return progress;
 
