@@ -308,8 +308,7 @@ public abstract class GameParameter
             Debug.LogErrorFormat("Linked var not found {0}", varname);
             return;
         }
-        GameParameter proxy = idproxy[varname];
-        proxy.readFromStore();
+        idproxy[varname].readFromStore();
     }
 
     internal string asString()

@@ -241,8 +241,7 @@ public class GameState
     /// <param name="f2">F2.</param>
     public static void add(string key, float f2)
     {
-        float f = retrf(key);
-        store(key, f + f2);
+        store(key, retrf(key) + f2);
     }
 
     /// <summary>
@@ -252,8 +251,7 @@ public class GameState
     /// <param name="f2">F2.</param>
     public static void add(string key, int f2)
     {
-        int f = retrn(key);
-        store(key, f + f2);
+        store(key, retrn(key) + f2);
     }
 
     /// <summary>

@@ -109,9 +109,7 @@ public class SceneloadControler : MonoBehaviour
 
                 msgview.gameObject.SetActive(true);
 
-                TextMesh t = msgview.transform.FindChild("Text").GetComponent<TextMesh>();
-
-                t.text = loadMessage;
+                msgview.transform.FindChild("Text").GetComponent<TextMesh>().text = loadMessage;
 
             }
             

@@ -72,8 +72,7 @@ using UnityEngine;
   /// </summary>
   private float auto( String s)
   {
-    float d = s.Split(' ').Length * 250 / 1000f + AUTOLENP;
-    return d;
+    return s.Split(' ').Length * 250 / 1000f + AUTOLENP;
   }
 
   

@@ -669,18 +669,15 @@ namespace FGateway
 			}
 
 			public string getString (string name) {
-				string ret = FirebaseRemoteConfig.GetValue (name, null).StringValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).StringValue;
 			}
 
 			public long getLong (string name) {
-				long ret = FirebaseRemoteConfig.GetValue (name, null).LongValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).LongValue;
 			}
 
 			public bool getBool (string name) {
-				bool ret = FirebaseRemoteConfig.GetValue (name, null).BooleanValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).BooleanValue;
 			}
 
 			public bool isReady () {
