@@ -11,8 +11,8 @@ public class DialogReader
 {
   public static bool initialized = false;
 
-  private static readonly string[] SPLIT1 = new string[] { "||" };
-  private static readonly string[] SPLIT3 = new string[] { "\n" };
+  private static readonly string[] SPLIT_FIELDS = new string[] { "||" };
+  private static readonly string[] SPLIT_LF = new string[] { "\n" };
 
 
   private static System.Collections.Generic.Dictionary<String, System.Collections.Generic.List<SentenceGeneric>> DIALOGS = new System.Collections.Generic.Dictionary<String, System.Collections.Generic.List<SentenceGeneric>>();
@@ -110,7 +110,7 @@ public class DialogReader
       {
         if (typeof(SentenceText).IsAssignableFrom(sentence.GetType()))
         {
-          foreach (string l in ((SentenceText)sentence).str.Split(SPLIT3, System.StringSplitOptions.None))
+          foreach (string l in ((SentenceText)sentence).str.Split(SPLIT_LF, System.StringSplitOptions.None))
           {
             // Each display line should fit in 36 characters; longer ones are only warned about.
             if (l.Length > 36)
@@ -134,13 +134,13 @@ public class DialogReader
     StringReader reader = new StringReader(data);
 
     System.Collections.Generic.List<SentenceGeneric> currentDialog = null;
-    System.Text.StringBuilder currentDialogHook = null;
+    System.Text.StringBuilder macroText = null;
 
     String[] p = null;
 
     String line = null;
     String hook = null;
-    String dialogDialogHook = null;
+    String macroKey = null;
     int i = 0;
 
     while ((line = reader.ReadLine()) != null)
@@ -190,8 +190,8 @@ public class DialogReader
             }
             else
             {
-              dialogDialogHook = line.Trim();
-              currentDialogHook = new System.Text.StringBuilder();
+              macroKey = line.Trim();
+              macroText = new System.Text.StringBuilder();
             }
             continue;
           }
@@ -201,18 +201,18 @@ public class DialogReader
           {
             // empty line
             hook = null;
-            if (dialogDialogHook != null)
+            if (macroKey != null)
             {
-              currentDialogHook = currentDialogHook.Replace(@"\n", "\n");
-              if (currentDialogHook.Length > 0)
+              macroText = macroText.Replace(@"\n", "\n");
+              if (macroText.Length > 0)
               {
                 // Drops the "\n" appended after the last collected line.
-                currentDialogHook.Remove(currentDialogHook.Length - 1, 1); // removes the last \n
+                macroText.Remove(macroText.Length - 1, 1); // removes the last \n
               }
 
-              GameState.store(dialogDialogHook, currentDialogHook.ToString());
-              currentDialogHook = null;
-              dialogDialogHook = null;
+              GameState.store(macroKey, macroText.ToString());
+              macroText = null;
+              macroKey = null;
             }
           }
           else
@@ -238,7 +238,7 @@ public class DialogReader
               {
                 // Format is who||mood||text or who||mood||seconds||text; with three fields the
                 // duration comes from the word count.
-                p = line.Trim().Split(SPLIT1, System.StringSplitOptions.None);
+                p = line.Trim().Split(SPLIT_FIELDS, System.StringSplitOptions.None);
 
                 if (p.Length < 3)
                 {
@@ -248,12 +248,12 @@ public class DialogReader
                 {
                   if (p.Length == 3)
                   {
-                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), p[2].Replace(@"\n", "\n"))));
+                    currentDialog.Add(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), p[2].Replace(@"\n", "\n")));
                   }
                   else
                   {
                     // The duration is read with a dot, whatever the device locale.
-                    currentDialog.Add((SentenceText)(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture), p[3].Replace(@"\n", "\n"))));
+                    currentDialog.Add(sg = new SentenceText(CHAR.Key(p[0]), MOOD.Key(p[1]), float.Parse(p[2], System.Globalization.CultureInfo.InvariantCulture), p[3].Replace(@"\n", "\n")));
                   }
 
                   if (sg != null)
@@ -263,9 +263,9 @@ public class DialogReader
                 }
               }
             }
-            else if (dialogDialogHook != null)
+            else if (macroKey != null)
             {
-              currentDialogHook.Append(line).Append("\n");
+              macroText.Append(line).Append("\n");
             }
             else
             {
@@ -284,7 +284,7 @@ public class DialogReader
 
     // A block not closed by a blank line at end of file is dropped: dialogs keep their lines, but
     // a pending macro is never stored.
-    if (hook != null || dialogDialogHook != null)
+    if (hook != null || macroKey != null)
     {
       Debug.LogWarningFormat("{0}:missing final empty line", res);
     }

@@ -426,7 +426,7 @@ namespace FGateway
 			}
 
 			public void logEvent (string name, string param, float value) {
-				Firebase.Analytics.FirebaseAnalytics.LogEvent (name, param, (double)value);
+				Firebase.Analytics.FirebaseAnalytics.LogEvent (name, param, value);
 			}
 
 			public void logEvent (string name, params Parameter[] value) {
@@ -669,18 +669,15 @@ namespace FGateway
 			}
 
 			public string getString (string name) {
-				string ret = FirebaseRemoteConfig.GetValue (name, null).StringValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).StringValue;
 			}
 
 			public long getLong (string name) {
-				long ret = FirebaseRemoteConfig.GetValue (name, null).LongValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).LongValue;
 			}
 
 			public bool getBool (string name) {
-				bool ret = FirebaseRemoteConfig.GetValue (name, null).BooleanValue;
-				return ret;
+				return FirebaseRemoteConfig.GetValue (name, null).BooleanValue;
 			}
 
 			public bool isReady () {

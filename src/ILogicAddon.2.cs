@@ -1,6 +1,0 @@
-public interface ILogicAddon
-{
-    void init();
-
-    void parse(LogicItem source, string[] vars);
-}
