@@ -141,19 +141,19 @@ public static class APIGateway {
         Cardboard.SDK.DistortionCorrection = b;
     }
 
-    public static void CardboardFixtDrift(bool b) {
+    public static void CardboardFixDrift(bool b) {
         Cardboard.SDK.AutoDriftCorrection = b;
     }
 
-    public static void CarboardEE(bool b) {
+    public static void CardboardEE(bool b) {
         Cardboard.SDK.ElectronicDisplayStabilization = b;
     }
 
-    public static void CarboardHighres(bool b) {
+    public static void CardboardHighres(bool b) {
         Cardboard.SDK.HighResolution = b;
     }
 
-    public static void CarboardScaleAdj(float f) {
+    public static void CardboardScaleAdj(float f) {
         Cardboard.SDK.StereoScreenScale = f;
     }
 

@@ -230,9 +230,9 @@ public abstract class GameParameter
 
     public static readonly BoolGameParameter GFX_VR = new BoolGameParameter("__vrenabled", GameSettings.enableStereo, false);
     public static readonly BoolGameParameter GFX_VR_CORRECTION = new BoolGameParameter("__GFX_VR_CORRECTION", GameSettings.CardboardDistCorrection, true);
-    public static readonly BoolGameParameter GFX_VR_FIXDRIFT = new BoolGameParameter("__GFX_VR_FIXDRIFT", GameSettings.CardboardFixtDrift, false);
-    public static readonly BoolGameParameter GFX_VR_EE = new BoolGameParameter("__GFX_VR_EE", GameSettings.CarboardEE, false);
-    public static readonly BoolGameParameter GFX_HD = new BoolGameParameter("__GFX_HD", GameSettings.CarboardHighres, false);
+    public static readonly BoolGameParameter GFX_VR_FIXDRIFT = new BoolGameParameter("__GFX_VR_FIXDRIFT", GameSettings.CardboardFixDrift, false);
+    public static readonly BoolGameParameter GFX_VR_EE = new BoolGameParameter("__GFX_VR_EE", GameSettings.CardboardEE, false);
+    public static readonly BoolGameParameter GFX_HD = new BoolGameParameter("__GFX_HD", GameSettings.CardboardHighres, false);
 
     public static readonly BoolGameParameter SOUND_BGMUSIC = new BoolGameParameter("__SOUND_BGMUSIC", MusicControl.enableBGMusic, true);
 

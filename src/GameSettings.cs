@@ -123,31 +123,31 @@ public class GameSettings : MonoBehaviour
     /// Drift fix for cardboard.
     /// </summary>
     /// <param name="b">If set to <c>true</c> b.</param>
-    public static void CardboardFixtDrift(bool b)
+    public static void CardboardFixDrift(bool b)
     {
         if (!_boot_SDK)
         {
             return;
         }
-        APIGateway.CardboardFixtDrift(b);
+        APIGateway.CardboardFixDrift(b);
     }
 
-    public static void CarboardEE(bool b)
+    public static void CardboardEE(bool b)
     {
         if (!_boot_SDK)
         {
             return;
         }
-        APIGateway.CarboardEE(b);
+        APIGateway.CardboardEE(b);
     }
 
-    public static void CarboardHighres(bool b)
+    public static void CardboardHighres(bool b)
     {
         if (!_boot_SDK)
         {
             return;
         }
-        APIGateway.CarboardHighres(b);
+        APIGateway.CardboardHighres(b);
     }
 
     /// <summary>
@@ -306,7 +306,7 @@ public class GameSettings : MonoBehaviour
     {
         if (_boot_SDK)
         {
-            APIGateway.CarboardScaleAdj(0.5f);
+            APIGateway.CardboardScaleAdj(0.5f);
         }
         APIGateway.UnitySetHardwareAA(b ? 2 : 0);
         if (_boot_SDK)
